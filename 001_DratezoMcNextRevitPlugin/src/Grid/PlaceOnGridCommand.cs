@@ -1,0 +1,228 @@
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Dratezo.McNext.RevitPlugin.Commands;
+using Dratezo.McNext.RevitPlugin.Properties;
+using Dratezo.McNext.RevitPlugin.Settings;
+using Dratezo.McNext.RevitPlugin.Utilities;
+using Dratezo.McNext.RevitPlugin.ViewModels;
+using Dratezo.Shared;
+using Dratezo.Shared.Points;
+using Dratezo.Shared.Utilities;
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Collections;
+using Point = Dratezo.Shared.Points.Point;
+using SharedResources = Dratezo.Shared.Properties.Resources;
+
+namespace Dratezo.McNext.RevitPlugin.Grid
+{
+	using Grid = Autodesk.Revit.DB.Grid;
+
+	[Transaction(TransactionMode.Manual), Regeneration(RegenerationOption.Manual)]
+	public class PlaceOnGridCommand : WizardCommandBase, IExternalCommand, IExternalCommandAvailability
+	{
+		/// <summary>
+		/// One to fifty letters or underscores, used to tell a lettered grid name such as "B" from
+		/// a numbered one.
+		/// </summary>
+		private static readonly Regex RegexPrefix = new Regex("^[a-zA-Z_]{0,50}$", RegexOptions.Compiled);
+		
+		/// <summary>
+		/// Two passes over the same grid pairs: the first picks the numbering scheme, the second
+		/// creates one point per intersection.
+		/// </summary>
+		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+		{
+			Document document;
+			SettingModel settingModel;
+			UnitKind drawingUnits;
+			Transform transformationMatrix;
+			McIniFileBase iniFile;
+			// Points are placed at the elevation of the view's level, or at 0 when the view has no
+			// level.
+			double projectElevation = 0d;
+			RevitApplication externalApplication = null;
+			UIApplication application = commandData.Application;
+			Application wrpApplication = application.Application;
+			try
+			{
+                externalApplication = CommandBase.GetExternalApplication<RevitApplication>(application);
+                document = commandData.Application.ActiveUIDocument.Document;
+                settingModel = new SettingModel(document, externalApplication);
+				drawingUnits = (UnitKind) settingModel.UnitType;
+				transformationMatrix = externalApplication.GetTransformationMatrix(document);
+                iniFile = externalApplication.IniFile;				
+				if (commandData.View != null && commandData.View.GenLevel != null)
+				{
+					projectElevation = commandData.View.GenLevel.ProjectElevation;
+				}
+			}
+			catch (Exception e)
+			{
+				string supplier = externalApplication != null ? externalApplication.Supplier : string.Empty;
+				string productName = externalApplication != null ? externalApplication.ProductName : string.Empty;
+				return ErrorHandler.HandleException(wrpApplication, e, SharedResources.ConfigFileError, string.Format(SharedResources.ConfigFileErrorMessage, supplier, productName));
+			}
+
+			try
+			{				
+				PointGroup pointGroup = new PointGroup(settingModel.Group.Name, settingModel.Group.StartId);
+				FilteredElementCollector filteredElementCollector = new FilteredElementCollector(document);
+				filteredElementCollector.WherePasses(new ElementClassFilter(typeof(Grid)));
+				// Sequential numbers start at the group's StartId and are used only when grid
+				// numbering is off.
+				int instance = pointGroup.StartId;
+	
+				// The collector is copied into a list so both loops below work from the same
+				// grids.
+				System.Collections.Generic.IEnumerable<Grid[]> gridCombinations = filteredElementCollector.Cast<Grid>().ToList<Grid>().Combinations(2);
+
+				bool useGridNumbering = true;
+				// Grid numbering holds only if every crossing pair has one numeric and one
+				// lettered name, like "3" and "B". The first pair that fails this, for example "3"
+				// and "4", switches to sequential numbers.
+				foreach (Grid[] gridCombination in gridCombinations)
+				{
+					Grid item = gridCombination[0];
+					Grid item2 = gridCombination[1];
+					IntersectionResultArray intersectionResultArray;
+					// Only pairs whose curves actually cross are considered, so parallel grids
+					// never affect numbering.
+					if (item.Curve.Intersect(item2.Curve, out intersectionResultArray) == SetComparisonResult.Overlap)
+					{
+						int num2;
+						if (int.TryParse(item.Name, out num2))
+						{
+							if (!int.TryParse(item2.Name, out num2) && Regex.IsMatch(item2.Name, RegexPrefix.ToString()))
+							{
+								continue;
+							}
+						}
+						else if (int.TryParse(item2.Name, out num2) && !int.TryParse(item.Name, out num2) && Regex.IsMatch(item.Name, RegexPrefix.ToString()))
+						{
+							continue;
+						}
+						useGridNumbering = false;
+						break;
+					}
+				}
+				foreach (Grid[] gridCombination in gridCombinations)
+				{
+					Grid item3 = gridCombination[0];
+					Grid item4 = gridCombination[1];
+					IntersectionResultArray intersectionResultArray2;
+					if (item3.Curve.Intersect(item4.Curve, out intersectionResultArray2) == SetComparisonResult.Overlap)
+					{
+						foreach (IntersectionResult intersectionResult in intersectionResultArray2)
+						{							
+							Point point = new Point((UnitKind) settingModel.UnitType, transformationMatrix);							
+							if (useGridNumbering)
+							{
+								// The first grid's name followed by the second's, so "3" and "B"
+								// give "3B" or "B3" depending on pair order.
+								point.Number = string.Format("{0}{1}", item3.Name, item4.Name);
+							}
+							else
+							{
+								point.Number = (instance++).ToString();
+							}							
+							// X and Y come from the intersection, and Z is replaced by the level
+							// elevation.
+							point.Location = new XYZ(intersectionResult.XYZPoint.X, intersectionResult.XYZPoint.Y, projectElevation);
+							point.Description = string.Format(Resources.GridIntersectionPointDescription, item3.Name, item4.Name);
+							// Add throws on a repeated number, for example two grids crossing
+							// twice under grid numbering. The outer catch then reports it and no
+							// wizard opens.
+							pointGroup.Points.Add(point.Number, point);
+						}
+					}
+				}
+				PlaceOnGridViewModel wrpViewModel = new PlaceOnGridViewModel(document, settingModel, externalApplication, pointGroup, iniFile, useGridNumbering);
+				var wrpModel = wrpViewModel.Model;
+				PlaceOnGridWizardWindow wrpWizardWindow = new PlaceOnGridWizardWindow(wrpViewModel);
+
+				void handler(object sender, CancelEventArgs e)
+				{
+					wrpWizardWindow.Close();
+					// Nothing to write when the wizard is cancelled or no points remain, so no
+					// transaction is opened.
+					if (e.Cancel || !wrpModel.Points.Any())
+					{
+						return;
+					}
+					using (Transaction transaction = new Transaction(document, Resources.InsertPointsFromClipboardButtonText))
+					{
+						try
+						{							
+							transaction.Start();							
+							WritePointsToDocument(externalApplication, document, wrpApplication, settingModel, drawingUnits, wrpModel, iniFile);
+							transaction.Commit();
+						}
+						catch (Exception e2)
+						{
+							transaction.RollBack();
+							ErrorHandler.HandleException(wrpApplication, e2, Resources.PlaceOnGridFailedErrorTitle, string.Format(Resources.PlaceOnGridFailedErrorMessage, e2.Message, externalApplication.Supplier));
+						}
+					}
+				}
+
+
+				wrpViewModel.RequestClose += handler;	
+				wrpWizardWindow.ShowDialog();
+			}
+			catch (Exception e)
+			{
+				// externalApplication is set here, since the first try returns on any failure. The
+				// command still reports Succeeded after showing the error.
+				ErrorHandler.HandleException(wrpApplication, e, Resources.PlaceOnGridFailedErrorTitle, string.Format(Resources.PlaceOnGridFailedErrorMessage, e.Message, externalApplication.Supplier));
+			}
+			return Result.Succeeded;
+		}
+
+		/// <summary>
+		/// Requires valid units and version, no pending upgrade, at least one built-in symbol with
+		/// all of them present in the document, and at least one grid. Every answer is cached
+		/// through AddToCache.
+		/// </summary>
+		public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories)
+		{
+			try
+			{
+				// A cached answer skips the document queries below.
+				if (base.TryGetValue(out var v))
+				{
+					return v;
+				}
+				if (!CheckDocumentUnitAndVersion(applicationData))
+                {
+                    return AddToCache(false);
+                }
+				var wrpApplication = CommandBase.GetExternalApplication<RevitApplication>(applicationData);
+				var symbols = wrpApplication.BuiltInSymbols;
+				var wrpDocument = applicationData.ActiveUIDocument.Document;
+                if (wrpApplication.Upgrader.NeedsUpgrade(wrpDocument))
+                {
+                    return AddToCache(false);
+                }
+                if (!symbols.Any<Symbol>())
+				{
+                    return AddToCache(false);
+                }
+				if (symbols.Any<Symbol>((Symbol familySymbol) => !familySymbol.ExistsInDocument(wrpDocument)))
+				{
+                    return AddToCache(false);
+                }
+				FilteredElementCollector filteredElementCollector = new FilteredElementCollector(wrpDocument);
+				filteredElementCollector.WherePasses(new ElementClassFilter(typeof(Grid)));
+                return AddToCache(filteredElementCollector.Any<Element>());
+            }
+			catch
+			{}
+			return false;
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace Dratezo.McNext.RevitPlugin.Models
+{
+    /// <summary>
+    /// All is 0 and the default, set apart from the two filters.
+    /// </summary>
+    public enum CenterLineOptions
+    {
+        All,
+
+        Vertical,
+        Other,
+    }
+}
