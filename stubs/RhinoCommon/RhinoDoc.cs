@@ -1,0 +1,10 @@
+// Stand-in for Rhino: the open document a command runs in.
+namespace Rhino
+{
+    public class RhinoDoc
+    {
+        internal RhinoDoc()
+        {
+        }
+    }
+}
