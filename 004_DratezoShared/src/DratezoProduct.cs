@@ -10,5 +10,6 @@ namespace Dratezo.Shared
 		McEducationalBoth2013 = 36,
 		McStart2013 = 1001,
 		McNext2013 = 1002,
+		BrimetoPointCreator = 1003,
 	}
 }

@@ -11,7 +11,7 @@ namespace Dratezo.Shared
             return instance
                 .Parameters
                 .OfType<Parameter>()
-                .Single(x => x.Definition.Name == RevitApplicationBase.PointDescriptionPropertyName)
+                .Single(x => x.Definition.Name == RevitApplicationBase.PointNumberPropertyName)
                 .AsString();
         }
 

@@ -130,7 +130,7 @@ namespace Dratezo.Shared
             }
             else
             {
-                fromMeasure = GetScaleInFeet(from) * 304.8;
+                fromMeasure = 304.8 / GetScaleInFeet(from);
             }
 
             double toMeasure;
@@ -140,7 +140,7 @@ namespace Dratezo.Shared
             }
             else
             {
-                toMeasure = GetScaleInFeet(to) * 304.8;
+                toMeasure = 304.8 / GetScaleInFeet(to);
             }
 
             return fromMeasure / toMeasure;

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Text;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Visual;

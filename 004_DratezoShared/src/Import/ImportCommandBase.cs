@@ -7,7 +7,6 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.ExternalService;
 using Autodesk.Revit.UI;
-using Dratezo.Shared.ExtensionMethods;
 using Dratezo.Shared.Points;
 using Dratezo.Shared.Properties;
 using Dratezo.Shared.Settings;

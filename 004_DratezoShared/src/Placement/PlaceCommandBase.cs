@@ -6,11 +6,9 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.ExternalService;
 using Autodesk.Revit.UI;
-using Dratezo.Shared.ExtensionMethods;
 using Dratezo.Shared.Points;
 using Dratezo.Shared.Properties;
 using Dratezo.Shared.Settings;
-using Dratezo.Shared.UI;
 using Dratezo.Shared.Utilities;
 
 namespace Dratezo.Shared.Placement

@@ -11,6 +11,7 @@ using Autodesk.Revit.UI;
 using Dratezo.Shared.MVVM;
 using Dratezo.Shared.Properties;
 using Dratezo.Shared.Utilities;
+using JetBrains.Annotations;
 
 namespace Dratezo.Shared.Settings
     {
