@@ -26,7 +26,7 @@ namespace Dratezo.McStart.RevitPlugin
         public const string MeasurementPointSymbolName = "Measurement Point";
 
 
-        public RevitApplication() : base(DratezoProduct.McStart) { }
+        public RevitApplication() : base(DratezoProduct.McStart2013) { }
 
         /// <summary>
         /// Reads the assembly's GuidAttribute. Single throws if the attribute is missing or appears
@@ -116,7 +116,7 @@ namespace Dratezo.McStart.RevitPlugin
             catch (Exception ex)
             {
                 return ErrorHandler.HandleException(application.ControlledApplication, ex,
-                                                    string.Format(Shared.Properties.Resources.UpgradeInitErrorMessage, ProductName), string.Format(Shared.Properties.Resources.UpgradeInitErrorTitle, ProductName, Supplier));
+                                                    string.Format(Shared.Properties.Resources.UpgradeInitErrorTitle, ProductName), string.Format(Shared.Properties.Resources.UpgradeInitErrorMessage, ProductName, Supplier));
             }
 
             // The pack URI is built from this assembly's name, so the image resolves as a resource

@@ -12,6 +12,8 @@ using Dratezo.Shared;
 
 namespace Dratezo.McStart.RevitPlugin.Export
 {
+    using Properties = Dratezo.Shared.Properties;
+
     /// <summary>
     /// Manual mode lets the background export open its own transactions if it needs them.
     /// </summary>
@@ -85,7 +87,7 @@ namespace Dratezo.McStart.RevitPlugin.Export
                 // This is the same points file name that ExportToFileCommand writes.
                 string exportFile = Path.Combine(liveFolder, @"mcsExport.txt");
 
-                retVal = ExportPointsToFile(document, pointGroupscollection, exportFile, revitApplication, settings, builtInSymbols: false, default);
+                retVal = ExportPointsToFile(document, pointGroupscollection, exportFile, revitApplication, settings, deviations: false, default);
                 return retVal;
             }
             catch (Exception exception)

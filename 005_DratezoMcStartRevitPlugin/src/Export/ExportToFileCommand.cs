@@ -12,6 +12,8 @@ using Dratezo.Shared.Export;
 
 namespace Dratezo.McStart.RevitPlugin.Export
 {
+    using Properties = Dratezo.Shared.Properties;
+
     /// <summary>
     /// Manual mode leaves any transaction handling to the base export code.
     /// </summary>
@@ -76,7 +78,7 @@ namespace Dratezo.McStart.RevitPlugin.Export
                 // This is the same file name that the background-and-points export writes, so
                 // either command replaces the other's output.
                 string exportFile = Path.Combine(liveFolder, @"mcsExport.txt");
-                return ExportPointsToFile(document, pointGroupscollection, exportFile, revitApplication, settings, builtInSymbols: false, default);
+                return ExportPointsToFile(document, pointGroupscollection, exportFile, revitApplication, settings, deviations: false, default);
             }
             catch (Exception exception)
             {

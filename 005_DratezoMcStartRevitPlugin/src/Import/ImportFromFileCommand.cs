@@ -14,6 +14,8 @@ using Dratezo.Shared.Settings;
 
 namespace Dratezo.McStart.RevitPlugin.Import
 {
+    using Properties = Dratezo.Shared.Properties;
+
     /// <summary>
     /// Manual mode is required because ImportFromFile starts, commits and rolls back its own
     /// Transaction.
@@ -159,7 +161,7 @@ namespace Dratezo.McStart.RevitPlugin.Import
                                     point.GroupName = pointGroup.Name;
                                     point.Rotation = settings.Rotation;
                                     point.PointSize = pointSize;
-                                    point.AddToDocument(document, symbol, Annotation.NumberOnly, revitApplication, iniFile.CoordinateOrder, iniFile.FormatCoordinates, iniFile.FormatHeights);
+                                    point.AddToDocument(document, symbol, Annotation.PointNumber, revitApplication, iniFile.CoordinateOrder, iniFile.FormatCoordinates, iniFile.FormatHeights);
                                 }
                                 else
                                 {
@@ -172,7 +174,7 @@ namespace Dratezo.McStart.RevitPlugin.Import
                                     pt.X = point.X;
                                     pt.Y = point.Y;
                                     pt.Z = point.Z;
-                                    pt.Update(Annotation.NumberOnly, iniFile.CoordinateOrder, iniFile.FormatCoordinates, iniFile.FormatHeights);
+                                    pt.Update(Annotation.PointNumber, iniFile.CoordinateOrder, iniFile.FormatCoordinates, iniFile.FormatHeights);
                                 }
                             }
                         }

@@ -37,7 +37,7 @@ public class PlaceInstanceCommand : PlaceCommandBase, IExternalCommand, IExterna
             var iniFile = mouseApplication.IniFile;
 
             // Perform the insertion
-            return PlaceInstances(uidoc, settings, Corner.SouthWest, mouseApplication, iniFile);
+            return PlaceInstances(uidoc, settings, Corner.BottomLeft, mouseApplication, iniFile);
         }
         catch (Exception ex)
         {

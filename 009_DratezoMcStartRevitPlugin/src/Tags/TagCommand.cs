@@ -36,7 +36,7 @@ namespace Dratezo.McStart.RevitPlugin.Tags
                 Document activeDocument = activeUIDocument.Document;
                 application = activeUIApplication.Application;
 
-                quasarelApplication = this.GetExternalApplication<RevitApplication>(activeUIApplication);
+                quasarelApplication = GetExternalApplication<RevitApplication>(activeUIApplication);
 
                 SettingModel settings = new SettingModel(activeDocument, quasarelApplication);
 
