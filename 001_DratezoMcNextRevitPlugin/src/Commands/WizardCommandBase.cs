@@ -12,7 +12,6 @@ using Dratezo.McNext.RevitPlugin.Support;
 using Dratezo.Shared;
 using Dratezo.Shared.Points;
 using Dratezo.Shared.Utilities;
-using Dratezo.Shared.Wizards;
 using Point = Dratezo.Shared.Points.Point;
 
 namespace Dratezo.McNext.RevitPlugin.Commands

@@ -54,7 +54,7 @@ namespace Dratezo.McNext.RevitPlugin.Models {
           throw new ArgumentNullException(nameof(this.GroupName), Resources.GroupNull);
         } else {
           this.groupName = value;
-          _ = this.RemoveModelError(nameof(this.GroupName));
+          this.RemoveModelError(nameof(this.GroupName));
         }
       }
     }
@@ -68,7 +68,7 @@ namespace Dratezo.McNext.RevitPlugin.Models {
           throw new ArgumentOutOfRangeException(nameof(this.PointSize), Shared.Properties.Resources.PointSizeOutOfRange);
         } else {
           this.pointSize = value;
-          _ = this.RemoveModelError(nameof(this.PointSize));
+          this.RemoveModelError(nameof(this.PointSize));
         }
       }
     }
@@ -80,7 +80,7 @@ namespace Dratezo.McNext.RevitPlugin.Models {
           throw new ArgumentNullException(nameof(this.Points), Resources.GroupNull);
         } else {
           this.points = value;
-          _ = this.RemoveModelError(nameof(this.Points));
+          this.RemoveModelError(nameof(this.Points));
         }
       }
     }
@@ -98,7 +98,7 @@ namespace Dratezo.McNext.RevitPlugin.Models {
           throw new FormatException(Resources.PrefixFormat);
         } else {
           this.prefix = value;
-          _ = this.RemoveModelError(nameof(this.Prefix));
+          this.RemoveModelError(nameof(this.Prefix));
           // Only an explicit, non-empty prefix is saved per group. State is keyed by the current
           // GroupName, so set the name first.
           if (this.IsDefaultPrefix(this.prefix) || string.IsNullOrEmpty(this.prefix))
@@ -116,7 +116,7 @@ namespace Dratezo.McNext.RevitPlugin.Models {
           throw new ArgumentOutOfRangeException(nameof(this.Rotation), Resources.RotationOutOfRange);
         } else {
           this.rotation = value;
-          _ = this.RemoveModelError(nameof(this.Rotation));
+          this.RemoveModelError(nameof(this.Rotation));
         }
       }
     }
@@ -130,7 +130,7 @@ namespace Dratezo.McNext.RevitPlugin.Models {
           throw new ArgumentNullException(nameof(this.Symbol), Resources.SymbolNull);
         } else {
           this.symbol = value;
-          _ = this.RemoveModelError(nameof(this.Symbol));
+          this.RemoveModelError(nameof(this.Symbol));
         }
       }
     }

@@ -21,7 +21,7 @@ namespace Dratezo.McNext.RevitPlugin.Utilities
                     case DratezoProduct.BrimetoPointCreator:
                         Path = System.IO.Path.Combine(root, @"Brimeto\Brimeto Point Creator 2014\R8\PC.ini");
                         break;
-                    case DratezoProduct.McNext:
+                    case DratezoProduct.McNext2013:
                         Path = System.IO.Path.Combine(root, "DRATEZO Software\\MC Next 2026\\R1\\MC.ini");
                         break;
                 }

@@ -94,13 +94,13 @@ namespace Dratezo.McNext.RevitPlugin.ViewModels
         {
             get
             {
-                return this.Model.SortOrder == PointSortOrder.Created;
+                return this.Model.SortOrder == PointSortOrder.CreationOrder;
             }
             set
             {
                 if (value)
                 {
-                    this.Model.SortOrder = PointSortOrder.Created;
+                    this.Model.SortOrder = PointSortOrder.CreationOrder;
                 }
                 this.OnPropertyChanged("CreationOrder");
             }

@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Controls;
 
-namespace Dratezo.ZalviLix.RevitPlugin.Controls;
+namespace Dratezo.McNext.RevitPlugin.Controls;
 
 /// <summary>
 ///   Interaction logic for DefineNumberControl.xaml

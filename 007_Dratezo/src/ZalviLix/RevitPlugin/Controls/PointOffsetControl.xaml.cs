@@ -5,9 +5,9 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using Dratezo.ZalviLix.RevitPlugin.Properties;
+using Dratezo.McNext.RevitPlugin.Properties;
 
-namespace Dratezo.ZalviLix.RevitPlugin.Controls;
+namespace Dratezo.McNext.RevitPlugin.Controls;
 
 /// <summary>
 ///   Interaction logic for PointOffsetControl.xaml

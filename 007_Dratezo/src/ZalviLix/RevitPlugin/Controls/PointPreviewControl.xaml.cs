@@ -3,10 +3,10 @@ using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
-using Dratezo.ZalviLix.RevitPlugin.Utilities;
+using Dratezo.McNext.RevitPlugin.Utilities;
 using Dratezo.Shared;
 
-namespace Dratezo.ZalviLix.RevitPlugin.Controls;
+namespace Dratezo.McNext.RevitPlugin.Controls;
 
 /// <summary>
 ///   Interaction logic for PointPreviewControl.xaml

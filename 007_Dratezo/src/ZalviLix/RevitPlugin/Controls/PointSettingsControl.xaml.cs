@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Controls;
 
-namespace Dratezo.ZalviLix.RevitPlugin.Controls;
+namespace Dratezo.McNext.RevitPlugin.Controls;
 
 /// <summary>
 ///   Interaction logic for PointSettingsControl.xaml

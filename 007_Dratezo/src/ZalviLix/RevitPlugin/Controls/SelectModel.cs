@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 
-namespace Dratezo.ZalviLix.RevitPlugin.Controls;
+namespace Dratezo.McNext.RevitPlugin.Controls;
 
 /// <summary>
 ///   A list view model with check box support.

@@ -1,6 +1,6 @@
 using System.Windows.Controls;
 
-namespace Dratezo.ZalviLix.RevitPlugin.Controls;
+namespace Dratezo.McNext.RevitPlugin.Controls;
 
 /// <summary>
 ///   UI control for selecting a determinable route.

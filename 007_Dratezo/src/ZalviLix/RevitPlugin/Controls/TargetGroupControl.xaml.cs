@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows.Controls;
 
-namespace Dratezo.ZalviLix.RevitPlugin.Controls;
+namespace Dratezo.McNext.RevitPlugin.Controls;
 
 /// <summary>
 ///   Interaction logic for TargetGroupControl.xaml
@@ -19,15 +19,6 @@ public partial class TargetGroupControl : UserControl
       DataContext = new TargetGroupModel();
       InitializeComponent();
    }
-}
-
-/// <summary>
-/// CreateNewGroup is the zero value, so a new TargetGroupModel starts in create mode.
-/// </summary>
-public enum TargetGroupMethod
-{
-   CreateNewGroup,
-   UseExistingGroup
 }
 
 /// <summary>

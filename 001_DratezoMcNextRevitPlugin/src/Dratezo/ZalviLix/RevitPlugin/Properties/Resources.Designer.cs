@@ -1,4 +1,4 @@
-namespace Dratezo.ZalviLix.RevitPlugin.Properties {
+namespace Dratezo.McNext.RevitPlugin.Properties {
     using System;
     
     
