@@ -51,7 +51,7 @@ namespace Dratezo.McNext.RevitPlugin
         public const string ZVisiblePropertyName = "Z Visible";
 
         public RevitApplication()
-            : base(DratezoProduct.NextRevit)
+            : base(DratezoProduct.McNext2013)
         {
             // Dialogs rely on AvalonWizard, so startup stops here if that assembly is not loaded.
             if (Assembly.GetAssembly(typeof(AvalonWizard.Wizard97)) == null)
@@ -172,8 +172,8 @@ namespace Dratezo.McNext.RevitPlugin
             catch (Exception e)
             {
                 return ErrorHandler.HandleException(application.ControlledApplication, e,
-                    string.Format(Properties_Resources.UpgradeInitErrorMessage, ProductName),
-                    string.Format(Properties_Resources.UpgradeInitErrorTitle, ProductName, Supplier));
+                    string.Format(Properties_Resources.UpgradeInitErrorTitle, ProductName),
+                    string.Format(Properties_Resources.UpgradeInitErrorMessage, ProductName, Supplier));
             }
             // LoadSymbols is not wrapped in a handler, so an image that cannot be found in either
             // assembly throws out of OnStartup.
@@ -358,7 +358,7 @@ namespace Dratezo.McNext.RevitPlugin
 
         /// <summary>
         /// Three monitors watch the same live folder and are told apart only by the trigger file
-        /// name. The Mc2Next and Tpcony products use the "tpc" prefix; every other product uses
+        /// name. The TPC product (Tpc2013) uses the "tpc" prefix; every other product uses
         /// "mc".
         /// </summary>
         private void MonitorLiveFolder(UIControlledApplication application)
@@ -368,7 +368,7 @@ namespace Dratezo.McNext.RevitPlugin
             var generateCommand = new GenerateDeviationsCommand();
             var importDeviationsCommand = new ImportDeviationsCommand();
             application.ControlledApplication.WriteJournalComment($@"Start monitoring Live Folder {livefolder}", true);
-            bool mc2OrTpcon = Product == DratezoProduct.Mc2NextRevit || Product == DratezoProduct.TpconyRevit;
+            bool mc2OrTpcon = Product == DratezoProduct.Tpc2013;
             Monitor = new LiveDirectoryMonitor(livefolder, application, importCommand, this,
                 mc2OrTpcon ? "tpcImport.txt" : "mcImport.txt", Properties_Resources.ImportReadyMessage);
             // Every handler builds a fresh SettingModel from the event's document, because

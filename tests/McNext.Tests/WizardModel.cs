@@ -4,6 +4,7 @@ using Dratezo.McNext.RevitPlugin.Models;
 using Dratezo.McNext.RevitPlugin.State;
 using Dratezo.Shared;
 using Dratezo.Shared.Points;
+using Point = Dratezo.Shared.Points.Point;
 
 namespace McNext.Tests
 {

@@ -4,6 +4,7 @@ using Dratezo.McStart.RevitPlugin;
 using Dratezo.McStart.RevitPlugin.Visibility;
 using Dratezo.Shared;
 using Dratezo.Shared.Points;
+using Point = Dratezo.Shared.Points.Point;
 using Xunit;
 
 namespace McStart.Tests

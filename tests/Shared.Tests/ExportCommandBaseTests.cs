@@ -10,6 +10,7 @@ using Autodesk.Revit.UI;
 using Dratezo.Shared;
 using Dratezo.Shared.Export;
 using Dratezo.Shared.Points;
+using Point = Dratezo.Shared.Points.Point;
 using Xunit;
 
 namespace Shared.Tests

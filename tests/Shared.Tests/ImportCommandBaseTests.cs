@@ -8,6 +8,7 @@ using Autodesk.Revit.UI;
 using Dratezo.Shared;
 using Dratezo.Shared.Import;
 using Dratezo.Shared.Points;
+using Point = Dratezo.Shared.Points.Point;
 using Dratezo.Shared.Settings;
 using Xunit;
 

@@ -2,6 +2,7 @@ using System;
 using Autodesk.Revit.DB;
 using Dratezo.Shared;
 using Dratezo.Shared.Points;
+using Point = Dratezo.Shared.Points.Point;
 using Xunit;
 
 namespace Shared.Tests

@@ -67,7 +67,7 @@ namespace Dratezo.McNext.RevitPlugin.AutoGeometry
                     // OperationCanceledException handler below.
                     if (!uiDocument.Selection.GetElementIds().Any())
                     {
-                        selectedElements = uiDocument.Selection.PickObjects(ObjectType.Element, new DelegateFilter(x => x.get_Geometry(geopOptions) != null))
+                        selectedElements = uiDocument.Selection.PickObjects(ObjectType.Element, new DelegateFilter(x => x.get_Geometry(geopOptions) != null, null))
                             .Select(x => document.GetElement(x));
                     }
                     else

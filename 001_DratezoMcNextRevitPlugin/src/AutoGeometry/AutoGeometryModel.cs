@@ -42,7 +42,7 @@ namespace Dratezo.McNext.RevitPlugin.AutoGeometry {
 
             GroupName = settingModel.Group.Name;
             Symbol = settingModel.Symbol;
-            Annotation = Annotation.Dot;
+            Annotation = Annotation.None;
             PointSize = settingModel.PointSize;
             Rotation = settingModel.Rotation;
             Prefix = settingModel.Prefix;
@@ -386,7 +386,7 @@ namespace Dratezo.McNext.RevitPlugin.AutoGeometry {
                     if(MidpointsFaces && planarFace != null) {
                         // Centres are taken only from planar faces that face straight up or down,
                         // as selected by FaceOptions.
-                        if(FaceOptions == FaceOptions.Both && (pointingUp( planarFace.FaceNormal ) || pointingDown( planarFace.FaceNormal )) ||
+                        if(FaceOptions == FaceOptions.All && (pointingUp( planarFace.FaceNormal ) || pointingDown( planarFace.FaceNormal )) ||
                             FaceOptions == FaceOptions.TopFace && pointingUp( planarFace.FaceNormal ) ||
                             FaceOptions == FaceOptions.BottomFace && pointingDown( planarFace.FaceNormal )) {
                             var mesh = face.Triangulate();
@@ -440,10 +440,10 @@ namespace Dratezo.McNext.RevitPlugin.AutoGeometry {
                             createAndAddPoint( units, ocTree, ref counter, centroid, delta, transformation );
                         }
                     }
-                    // Edges are collected independently of MidpointsFaces. 'Both' collects edges
+                    // Edges are collected independently of MidpointsFaces. 'All' collects edges
                     // of every face, planar or not; the other options need a matching horizontal
                     // planar face.
-                    if(FaceOptions == FaceOptions.Both ||
+                    if(FaceOptions == FaceOptions.All ||
                         FaceOptions == FaceOptions.TopFace && planarFace != null && pointingUp( planarFace.FaceNormal ) ||
                         FaceOptions == FaceOptions.BottomFace && planarFace != null && pointingDown( planarFace.FaceNormal )
                     ) {

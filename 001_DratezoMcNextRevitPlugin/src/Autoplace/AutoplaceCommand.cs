@@ -260,7 +260,7 @@ namespace Dratezo.McNext.RevitPlugin.Autoplace
 									try
 									{
 										transaction.Start();
-										AutoplaceCommand.WritePointsToDocument(revitApplication, document, application, settings, (UnitKind)settings.UnitType, model, iniFile);
+										WritePointsToDocument(revitApplication, document, application, settings, (UnitKind)settings.UnitType, model, iniFile);
 										transaction.Commit();
 									}
 									catch (System.Exception ex)
@@ -362,7 +362,7 @@ namespace Dratezo.McNext.RevitPlugin.Autoplace
 
 			try
 			{
-				var pickedObject = uiDocument.Selection.PickObject(Autodesk.Revit.UI.Selection.ObjectType.Element, new DelegateFilter(x => x is FamilyInstance));
+				var pickedObject = uiDocument.Selection.PickObject(Autodesk.Revit.UI.Selection.ObjectType.Element, new DelegateFilter(x => x is FamilyInstance, null));
 				foundElement = document.GetElement(pickedObject);
 
 				if (foundElement != null)

@@ -36,11 +36,11 @@ namespace Dratezo.McNext.RevitPlugin.Autoplace
       MarkerGroups = markerGroups;
 
       Symbol = settingModel.Symbol;
-      Annotation = Annotation.Label;
+      Annotation = Annotation.PointNumber;
       PointSize = settingModel.PointSize;
       Rotation = settingModel.Rotation;
       Prefix = settingModel.Prefix;
-      Position = Corner.NorthEast;
+      Position = Corner.TopRight;
       ShiftNumber = 0;
     }
 

@@ -20,7 +20,7 @@ namespace Dratezo.McNext.RevitPlugin.Autoplace
 			: base(pointGroup, settingModel.Groups, wizardModelState)
 		{
 			this.Symbol = settingModel.Symbol;
-			this.Annotation = Annotation.Both;
+			this.Annotation = Annotation.PointNumberDescription;
 			this.PointSize = settingModel.PointSize;
 			this.Rotation = settingModel.Rotation;
 			this.Prefix = settingModel.Prefix;

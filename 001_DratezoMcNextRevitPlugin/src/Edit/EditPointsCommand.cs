@@ -144,7 +144,7 @@ namespace Dratezo.McNext.RevitPlugin.Edit
         {
             transaction.Start();
 
-            PointGroup pointGroup = PointGroup.FromDocument(document, drawingUnits, revitApplication, model.SourceGroup.Name);
+            PointGroup pointGroup = PointGroup.FromDocument(document, drawingUnits, revitApplication, model.SourceGroup.Name, model.SourceGroup.StartId);
 
             model.Symbol.GetFromDocument(document);
 
@@ -221,7 +221,7 @@ namespace Dratezo.McNext.RevitPlugin.Edit
             // Every instance of the source group is deleted, even when EditGroup is off.
             transaction.Start();
 
-            PointGroup pointGroup = PointGroup.FromDocument(document, drawingUnits, app, model.SourceGroup.Name);
+            PointGroup pointGroup = PointGroup.FromDocument(document, drawingUnits, app, model.SourceGroup.Name, model.SourceGroup.StartId);
 
             string? toDelete = null;
 

@@ -54,7 +54,7 @@ namespace Dratezo.McNext.RevitPlugin.Edit
             
             // Edit defaults: point labels, bottom-left corner and no renumbering shift. Size and
             // rotation come from the settings.
-            Annotation = Annotation.Point;
+            Annotation = Annotation.PointNumber;
             PointSize  = settingModel.PointSize;
             Rotation   = settingModel.Rotation;
             Prefix     = PrefixDefault;

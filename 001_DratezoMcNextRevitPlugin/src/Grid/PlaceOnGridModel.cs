@@ -22,17 +22,17 @@ namespace Dratezo.McNext.RevitPlugin.Grid
         public string StartPageSubtext => string.Format(Resources.PlaceOnGridStartPageSubtext, OriginalPointCount);
 
         /// <summary>
-        /// Annotation is always Family, the corner Northeast and the number shift 0, whatever the
+        /// Annotation is always PointNumber, the corner TopRight and the number shift 0, whatever the
         /// settings hold.
         /// </summary>
         public PlaceOnGridModel(SettingModel settingModel, PointGroup pointGroup, IWizardModelState wizardModelState) : base(pointGroup, settingModel.Groups, wizardModelState)
         {
             Symbol = settingModel.Symbol;
-            Annotation = Annotation.Family;
+            Annotation = Annotation.PointNumber;
             PointSize = settingModel.PointSize;
             Rotation = settingModel.Rotation;
             Prefix = settingModel.Prefix;
-            Position = Corner.Northeast;
+            Position = Corner.TopRight;
             ShiftNumber = 0;
         }
 

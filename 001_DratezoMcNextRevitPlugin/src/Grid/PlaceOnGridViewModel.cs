@@ -50,24 +50,24 @@ namespace Dratezo.McNext.RevitPlugin.Grid
 
 			PointSettings = new PointSettingsViewModel(Model, revitApplication);
 
-			SortOrder = new SortOrderViewModel(Model, iniFile.FormatCoordinates, iniFile.FormatHeights, useGridNumbering ? SortOption.GridReference : SortOption.Numeric, settingModel);
+			SortOrder = new SortOrderViewModel(Model, iniFile.FormatCoordinates, iniFile.FormatHeights, useGridNumbering ? SortOption.UseGrid : SortOption.None, settingModel);
 
 			Summary = new SummaryViewModel(Model, PointSettings, iniFile.CoordinateOrder, iniFile.FormatCoordinates, iniFile.FormatHeights);
 
 			FinishPage = new FinishPageViewModel(Model);
 
 			// Save is enabled only while the view model reports no validation error. It raises
-			// RequestClose without arguments, the path on which the command writes points.
+			// RequestClose with false, the path on which the command writes points.
 			SaveCommand = new DelegateCommand(delegate (object param)
 			{
 				Model.Save(document);
-				OnRequestClose();
+				OnRequestClose(false);
 			}, delegate (object param)
 			{
 				return string.IsNullOrEmpty(((IDataErrorInfo)this).Error);
 			});
 
-			// Close passes true where Save passes nothing; the command's handler writes nothing
+			// Close passes true where Save passes false; the command's handler writes nothing
 			// when the request is cancelled.
 			CloseCommand = new DelegateCommand(delegate (object param)
 			{

@@ -77,8 +77,8 @@ namespace Dratezo.McNext.RevitPlugin.Import
 			var folder = iniFile.LiveFolder;
             switch (product)
             {
-                case DratezoProduct.McNext: return System.IO.Path.Combine(folder, "mcImport.txt");
-                case DratezoProduct.TPC: return System.IO.Path.Combine(folder, "tpcImport.txt");
+                case DratezoProduct.McNext2013: return System.IO.Path.Combine(folder, "mcImport.txt");
+                case DratezoProduct.Tpc2013: return System.IO.Path.Combine(folder, "tpcImport.txt");
                 default: throw new ArgumentOutOfRangeException(nameof(product));
             }
         }
@@ -185,10 +185,11 @@ namespace Dratezo.McNext.RevitPlugin.Import
 									elements.Add(wrpPoint);
 								}
 							}
-							// Next free number: the highest sortable integer plus the shift plus
-							// one, so max 42 with shift 100 gives 143. An empty point list makes
-							// Max throw, which rolls the transaction back.
-							int wrpStart = model.Points.Max<Point>((Point x) => x.SortableContiguousInteger) + model.ShiftNumber + 1;
+							// Next free number: the highest sortable integer plus one. The numbers
+							// were already shifted above, so max 42 with shift 100 is 142 and gives
+							// 143. An empty point list makes Max throw, which rolls the transaction
+							// back.
+							int wrpStart = model.Points.Max<Point>((Point x) => x.SortableContiguousInteger) + 1;
 							if (!settings.Groups.Any<PointGroup>((PointGroup x) => x.Name == model.GroupName))
 							{
 								settings.Groups.Add(new PointGroup(model.GroupName, wrpStart));

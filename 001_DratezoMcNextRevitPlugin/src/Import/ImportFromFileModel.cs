@@ -8,7 +8,6 @@ using Dratezo.Shared.MVVM;
 using Dratezo.Shared.Points;
 using Dratezo.Shared.Utilities;
 using ImageSource = System.Windows.Media.ImageSource;
-using LinePoints = Dratezo.Shared.Points.LinePoints;
 using PointGroup = Dratezo.Shared.Points.PointGroup;
 using Resources = Dratezo.McNext.RevitPlugin.Properties.Resources;
 
@@ -28,7 +27,7 @@ namespace Dratezo.McNext.RevitPlugin.Import
             // Symbol, size, rotation and prefix come from the settings. Annotation, label corner
             // and shift number always start at fixed defaults.
             Symbol = settingModel.Symbol;
-            Annotation = Annotation.Both;
+            Annotation = Annotation.PointNumberDescription;
             PointSize = settingModel.PointSize;
             Rotation = settingModel.Rotation;
             Prefix = settingModel.Prefix;

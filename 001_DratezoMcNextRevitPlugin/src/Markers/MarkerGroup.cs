@@ -9,11 +9,6 @@ namespace Dratezo.McNext.RevitPlugin.Markers
     /// </summary>
     public class MarkerGroup
     {
-        /// <summary>
-        /// The name of the marker family (RevitApplication.MarkerFamilyName).
-        /// </summary>
-        private const string MarkerFamilyName = "Marker";
-
         public MarkerGroup(FamilySymbol symbol)
         {
             Symbol = symbol;
@@ -22,13 +17,22 @@ namespace Dratezo.McNext.RevitPlugin.Markers
         public FamilySymbol Symbol { get; }
 
         /// <summary>
+        /// The markers of the group: the placed instances of its type.
+        /// </summary>
+        public IEnumerable<FamilyInstance> Markers =>
+            new FilteredElementCollector(Symbol.Document)
+                .WherePasses(new FamilyInstanceFilter(Symbol.Document, Symbol.Id))
+                .Cast<FamilyInstance>()
+                .ToList();
+
+        /// <summary>
         /// One group for each type of every family named "Marker" in the document.
         /// </summary>
         public static IEnumerable<MarkerGroup> GetFromDocument(Document document)
         {
             return new FilteredElementCollector(document)
                 .WherePasses(new ElementClassFilter(typeof(Family)))
-                .Where(element => element.Name == MarkerFamilyName)
+                .Where(element => element.Name == RevitApplication.MarkerFamilyName)
                 .Cast<Family>()
                 .SelectMany(family => family.GetFamilySymbolIds().Select(document.GetElement).Cast<FamilySymbol>())
                 .Select(symbol => new MarkerGroup(symbol))

@@ -17,7 +17,7 @@ using Point = Dratezo.Shared.Points.Point;
 namespace Dratezo.McNext.RevitPlugin.Mep
 {
     [Transaction(TransactionMode.Manual)]
-    class PlaceMepHangarPointsCommand : IExternalCommand, IExternalCommandAvailability
+    public class PlaceMepHangarPointsCommand : IExternalCommand, IExternalCommandAvailability
     {
        /// <summary>
        /// Any exception disables the command instead of propagating.
@@ -90,8 +90,8 @@ namespace Dratezo.McNext.RevitPlugin.Mep
                 foreach (PreviewPoint p in mepModel.PointPreviewModel.Points)
                 {
                     Point newPoint = new Point(new XYZ(p.X, p.Y, p.Z), (UnitKind)settingModel.UnitType, targetCoordinateSystem)
-                        { Number = p.Number, Corner = Corner.UpperLeft, GroupName = groupName, Rotation = mepModel.PointSettingsModel.Rotation,PointSize = mepModel.PointSettingsModel.SymbolSize,Description = p.Description};
-                    newPoint.AddToDocument(document, pointFamily,Annotation.ByCategory,revitApplication,iniFile.CoordinateOrder,iniFile.FormatCoordinates,iniFile.FormatHeights);
+                        { Number = p.Number, Corner = Corner.TopLeft, GroupName = groupName, Rotation = mepModel.PointSettingsModel.Rotation,PointSize = mepModel.PointSettingsModel.SymbolSize,Description = p.Description};
+                    newPoint.AddToDocument(document, pointFamily,Annotation.PointNumber,revitApplication,iniFile.CoordinateOrder,iniFile.FormatCoordinates,iniFile.FormatHeights);
                     // Rotate is only called for a non-zero angle, and only after the point is
                     // added to the document.
                     if (mepModel.PointSettingsModel.Rotation != 0d)

@@ -35,7 +35,7 @@ namespace Dratezo.McNext.RevitPlugin.PasteFromClipboard
             // Symbol, size, rotation and prefix come from the saved settings. Annotation, corner
             // and shift number start from fixed values.
             Symbol = settingModel.Symbol;
-            Annotation = Annotation.Text;
+            Annotation = Annotation.PointNumber;
             PointSize = settingModel.PointSize;
             Rotation = settingModel.Rotation;
             Prefix = settingModel.Prefix;

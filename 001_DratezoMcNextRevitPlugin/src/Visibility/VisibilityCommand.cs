@@ -5,8 +5,6 @@ namespace Dratezo.McNext.RevitPlugin.Visibility
     using Autodesk.Revit.DB;
     using System;
     using System.Linq;
-    using Dratezo.Shared.Doors;
-    using Dratezo.Shared.ErrorHandling;
     using Dratezo.Shared.Points;
     using Dratezo.Shared.Properties;
     using Dratezo.Shared.Tags;
@@ -144,7 +142,7 @@ namespace Dratezo.McNext.RevitPlugin.Visibility
                                         }).ToList<ElementId>());
 
                                     //update the tag in case the tag type has changed.
-                                    TagCommandBase.TagPoints(settings, pointGroup.Model.Points.Values, document);
+                                    TagCommandBase.TagPoints(settings, pointGroup.Model.Points.Values, document, Corner.TopRight, false, Annotation.PointNumber);
                                 }
                                 else
                                 {

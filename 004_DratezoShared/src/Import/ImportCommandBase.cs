@@ -11,6 +11,7 @@ using Dratezo.Shared.Points;
 using Dratezo.Shared.Properties;
 using Dratezo.Shared.Settings;
 using Dratezo.Shared.Utilities;
+using Point = Dratezo.Shared.Points.Point;
 
 namespace Dratezo.Shared.Import
 {

@@ -10,6 +10,7 @@ using Dratezo.Shared.Points;
 using Dratezo.Shared.Properties;
 using Dratezo.Shared.Settings;
 using Dratezo.Shared.Utilities;
+using Point = Dratezo.Shared.Points.Point;
 
 namespace Dratezo.Shared.Placement
 {

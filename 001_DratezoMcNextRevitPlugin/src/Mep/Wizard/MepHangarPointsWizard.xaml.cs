@@ -164,13 +164,13 @@ namespace Dratezo.McNext.RevitPlugin.Mep.Wizard
             {
                 item.X += shiftX;
                 item.Y += shiftY;
-                if (model.PointModifiersModel.ShiftZType == PointModifiersModel.ShiftCalcType.Add)
+                if (model.PointModifiersModel.ShiftZType == ZShiftType.Relative)
                 {
                     item.Z += shiftZ;
                 }
                 else
                 {
-                    // In any Z mode other than Add, every point's Z is replaced by the shift value
+                    // In any Z mode other than Relative, every point's Z is replaced by the shift value
                     // itself.
                     item.Z = shiftZ;
                 }
@@ -211,7 +211,7 @@ namespace Dratezo.McNext.RevitPlugin.Mep.Wizard
                     numberInput = model.PointSettingsModel.SelectedPrefix + numberInput;
                 }
 
-                if (model.SelectNumberingAndDescriptionModel.NumberingMethodForNumber == NumberingMethod.AutoGenerateNumber || string.IsNullOrWhiteSpace(numberInput))
+                if (model.SelectNumberingAndDescriptionModel.NumberingMethodForNumber == NumberingMethod.Automatically || string.IsNullOrWhiteSpace(numberInput))
                 {
                     item.Name = nextNumber.ToString();
                     

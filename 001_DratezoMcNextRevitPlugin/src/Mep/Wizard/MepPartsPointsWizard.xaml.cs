@@ -4,9 +4,8 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using Autodesk.Revit.DB;
-using Dratezo.McNext.RevitPlugin.MepElement;
 using Dratezo.McNext.RevitPlugin.Controls;
-using Dratezo.McNext.RevitPlugin.Controls.SelectModel;
+using static Dratezo.McNext.RevitPlugin.Controls.SelectModel;
 using Dratezo.Shared;
 using Parameter = Autodesk.Revit.DB.Parameter;
 
@@ -190,7 +189,7 @@ public partial class MepPartsPointsWizard
             // With any other Z shift type, every Z is set to the shift value. That value is zero
             // when Z shift is disabled.
             if (model.PointModifiersModel.ShiftZType ==
-                PointModifiersModel.ZShiftType.Increment)
+                ZShiftType.Relative)
             {
                 previewPoint.Z += shiftZ;
             }
@@ -251,7 +250,7 @@ public partial class MepPartsPointsWizard
             // Automatic numbering is also the fallback for any item whose property value is blank.
             if (model.SelectNumberingAndDescriptionModel
                      .NumberingMethodForNumber
-             == NumberingMethod.UseAutomaticNumbering ||
+             == NumberingMethod.Automatically ||
                 string.IsNullOrWhiteSpace(parameterValue))
             {
                 item.Name = nextNumber.ToString();

@@ -4,7 +4,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
-using Dratezo.ZalviLix.RevitPlugin;
+using Dratezo.McNext.RevitPlugin;
 using System;
 using System.Collections.Generic;
 using System.Linq;

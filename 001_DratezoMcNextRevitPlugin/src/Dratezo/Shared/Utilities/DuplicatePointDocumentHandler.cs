@@ -5,7 +5,6 @@ using Autodesk.Revit.UI;
 using Dratezo.McNext.RevitPlugin.Settings;
 using Dratezo.Shared.Dialogs;
 using Dratezo.Shared.Points;
-using Dratezo.Shared.Points.Names;
 using Dratezo.Shared.Properties;
 using System;
 using System.Collections.Generic;
@@ -58,7 +57,7 @@ namespace Dratezo.Shared.Utilities
                         case ChangedPointNotification.PointOperation.Added:
                             OnElementWasAdded(document, elementId);
                             break;
-                        case ChangedPointNotification.PointOperation.Modified:
+                        case ChangedPointNotification.PointOperation.Changed:
                             OnElementWasChanged(document, elementId);
                             break;
                         case ChangedPointNotification.PointOperation.Deleted:
@@ -174,17 +173,17 @@ namespace Dratezo.Shared.Utilities
                     {
 
                         Number = id.ToString(),
-                        Corner = Corner.Center,
+                        Corner = Corner.TopRight,
                         GroupName = pointGroup.Name,
                         Rotation = point.Rotation,
                         PointSize = convertedPointSize,
                         Description = point.Description
                     };
 
-                    var firstPoint = newPoint.AddToDocument(document, symbol, Annotation.ShowEverything, extApplication,
-                                                            iniFile.CoordinateOrder, iniFile.FormatCoordinates,
-                                                            iniFile.FormatHeights);
-                    pointGroup.Points.Add(point.Number, point);
+                    newPoint.AddToDocument(document, symbol, Annotation.PointNumberHeightCoordinates, extApplication,
+                                           iniFile.CoordinateOrder, iniFile.FormatCoordinates,
+                                           iniFile.FormatHeights);
+                    pointGroup.Points.Add(newPoint.Number, newPoint);
                     // Moved points get consecutive numbers. Starting at 40, three points become
                     // 40, 41 and 42, and the group's StartId ends at 43.
                     id += 1;
@@ -378,7 +377,7 @@ namespace Dratezo.Shared.Utilities
                     // becomes prefix+13 and the next prefix+14. The dictionary then holds the last
                     // number assigned.
                     point.Number = string.Format("{0}{1}", Point.GetPrefixFromNumber(point.Number), ++maxPointIds[groupName]);
-                    point.Update(Annotation.ShowEverything, iniFile.CoordinateOrder, iniFile.FormatCoordinates,
+                    point.Update(Annotation.PointNumberHeightCoordinates, iniFile.CoordinateOrder, iniFile.FormatCoordinates,
                                  iniFile.FormatHeights);
                     // The renumbered point is queued again so its new key replaces the old one on
                     // the next pass.

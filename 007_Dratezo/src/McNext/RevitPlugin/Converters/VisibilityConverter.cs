@@ -15,10 +15,10 @@ namespace Dratezo.McNext.RevitPlugin.Converters
             // value or a mismatch collapses the element.
             if (value != null && value.Equals(parameter))
             {
-                return Visibility.Visible;
+                return System.Windows.Visibility.Visible;
             }
 
-            return Visibility.Collapsed;
+            return System.Windows.Visibility.Collapsed;
         }
 
         /// <inheritdoc />

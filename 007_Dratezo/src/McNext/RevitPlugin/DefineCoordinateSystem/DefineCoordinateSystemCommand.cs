@@ -75,7 +75,7 @@ namespace Dratezo.McNext.RevitPlugin.DefineCoordinateSystem
             // First, allow the user to pick points while updating the UI
             var model = new DefineCoordinateSystemModel
             {
-                ExistingNames = allNames.AsReadOnly(),
+                ExistingNames = Array.AsReadOnly(allNames),
                 DisplayUnitOfLength = displayUnitOfLength
             };
             var dialog = new DefineCoordinateSystemDialog { DataContext = model };

@@ -118,7 +118,7 @@ namespace Dratezo.McNext.RevitPlugin.Deviations
                             GroupPointsAboveToleranceOnly = DeviationGroup.FromDocument(document, Unit, revitApplication, value);
                             break;
                         case "GroupMeasuredPoints":
-                            GroupMeasuredPoints = PointGroup.FromDocument(document, Unit, revitApplication, value);
+                            GroupMeasuredPoints = PointGroup.FromDocument(document, Unit, revitApplication, value, 1);
                             break;
                         case "ImportMeasuredPoints":
                             // Every Yes/No flag is true only for exactly "Yes".

@@ -73,11 +73,11 @@ public class ExportToFileCommand : ExportCommandBase, IExternalCommand, IExterna
         // Each product writes to its own file name inside the live folder.
         switch (revitApplication.Product)
         {
-            case DratezoProduct.TopoConnectorPlus:
+            case DratezoProduct.Tpc2013:
                 filepath = Path.Combine(LiveFolder, "tpcExport.txt");
                 break;
 
-            case DratezoProduct.MassConnector:
+            case DratezoProduct.McNext2013:
                 filepath = Path.Combine(LiveFolder, "mcExport.txt");
                 break;
         }

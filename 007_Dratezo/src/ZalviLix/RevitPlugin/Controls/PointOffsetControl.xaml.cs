@@ -129,7 +129,7 @@ public class PointModifiersModel : INotifyPropertyChanged
    /// <summary>
    ///   Helper property to enable UI element visibility.
    /// </summary>
-   public Visibility ShiftVisibility => EnableShiftInGeneral ? Visibility.Visible : Visibility.Collapsed;
+   public System.Windows.Visibility ShiftVisibility => EnableShiftInGeneral ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
 
    #region INotifyPropertyChanged Implementation
 

@@ -564,6 +564,33 @@ namespace Dratezo.McNext.RevitPlugin.Properties {
         }
         
         /// <summary>
+        ///   Searches for a localized string similar to &quot;Select point A&quot;.
+        /// </summary>
+        public static string DCS_PointASelectPrompt {
+            get {
+                return ResourceManager.GetString("DCS_PointASelectPrompt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Searches for a localized string similar to &quot;Select point B&quot;.
+        /// </summary>
+        public static string DCS_PointBSelectPrompt {
+            get {
+                return ResourceManager.GetString("DCS_PointBSelectPrompt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Searches for a localized string similar to &quot;The distance between the new points differs by {0} from the distance between the selected points (more than {1}). Do you want to continue?&quot;.
+        /// </summary>
+        public static string DCS_ScaleWarning {
+            get {
+                return ResourceManager.GetString("DCS_ScaleWarning", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Searches for a localized string similar to &quot;Default&quot;.
         /// </summary>
         public static string DefaultGroup {

@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Dratezo.McNext.RevitPlugin.Controls;
+using Dratezo.McNext.RevitPlugin.Mep.Wizard;
+using Dratezo.McNext.RevitPlugin.Properties;
+using Dratezo.McNext.RevitPlugin.Settings;
+using Dratezo.Shared;
+using Dratezo.Shared.Points;
+using Dratezo.Shared.Utilities;
+using Point = Dratezo.Shared.Points.Point;
+
+namespace Dratezo.McNext.RevitPlugin.Mep
+{
+    /// <summary>
+    /// Places points on the connectors of the fabrication parts (runs and parts), through the
+    /// parts wizard. Works as <see cref="PlaceMepHangarPointsCommand"/> does for hanger connectors.
+    /// </summary>
+    [Transaction(TransactionMode.Manual)]
+    public class PlaceMepPartsPointsCommand : IExternalCommand, IExternalCommandAvailability
+    {
+        public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories)
+        {
+            try
+            {
+                if (applicationData.ActiveUIDocument == null || applicationData.ActiveUIDocument.Document == null)
+                    return false;
+                var app = applicationData.GetExternalApplication<RevitApplication>();
+                var document = applicationData.ActiveUIDocument.Document;
+                return !app.Upgrader.NeedsUpgrade(document) && new FilteredElementCollector(document)
+                    .OfClass(typeof(FabricationPart)).Any();
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+        {
+            UIApplication application = commandData.Application;
+            Document document = application.ActiveUIDocument.Document;
+            var revitApplication = application.LoadedApplications.OfType<RevitApplication>().SingleOrDefault() ??
+                                   throw new Exception("Application not found");
+            SettingModel settingModel = new SettingModel(document, revitApplication);
+            McIniFileBase iniFile = revitApplication.IniFile;
+
+            MepPartsPointsViewModel mepModel = CreateMepWizardModel(document, iniFile, settingModel, revitApplication);
+            MepPartsPointsWizard mepWizard = new MepPartsPointsWizard(mepModel);
+            if (!(mepWizard.ShowDialog() ?? false))
+                return Result.Cancelled;
+
+            using (Transaction transaction = new Transaction(document, "Place Part Points"))
+            {
+                transaction.Start();
+                FamilySymbol pointFamily =
+                    document.GetPointFamilySymbols().SingleOrDefault(x => x.Name == mepModel.PointSettingsModel.SelectedFamilyType);
+                Transform targetCoordinateSystem = revitApplication.GetTransformationMatrix(document);
+
+                string groupName;
+                if (mepModel.TargetGroupModel.TargetGroupMethod == TargetGroupMethod.CreateNewGroup)
+                {
+                    groupName = mepModel.TargetGroupModel.NewGroupName;
+                    settingModel.Groups.Add(new PointGroup(groupName, 1));
+                    settingModel.Save();
+                }
+                else
+                {
+                    groupName = mepModel.TargetGroupModel.SelectedGroupName;
+                }
+
+                foreach (PreviewPoint p in mepModel.PointPreviewModel.Points)
+                {
+                    Point newPoint = new Point(new XYZ(p.X, p.Y, p.Z), (UnitKind)settingModel.UnitType, targetCoordinateSystem)
+                        { Number = p.Number, Corner = Corner.TopLeft, GroupName = groupName, Rotation = mepModel.PointSettingsModel.Rotation, PointSize = mepModel.PointSettingsModel.SymbolSize, Description = p.Description };
+                    newPoint.AddToDocument(document, pointFamily, Annotation.PointNumber, revitApplication, iniFile.CoordinateOrder, iniFile.FormatCoordinates, iniFile.FormatHeights);
+                    if (mepModel.PointSettingsModel.Rotation != 0d)
+                    {
+                        newPoint.Rotate(application.Application, mepModel.PointSettingsModel.Rotation);
+                    }
+                }
+
+                settingModel.Groups.Single(x => x.Name == groupName).StartId = mepModel.PointPreviewModel.NextNumber;
+                settingModel.Save();
+                transaction.Commit();
+            }
+
+            return Result.Succeeded;
+        }
+
+        /// <summary>
+        /// The end connectors of every fabrication part; hanger connectors (undefined domain) are
+        /// left to the hangar command.
+        /// </summary>
+        private static IEnumerable<HangarConnectorPart> GetAllPartConnectors(Document document)
+        {
+            var fabs = new FilteredElementCollector(document).WherePasses(new ElementClassFilter(typeof(FabricationPart))).OfType<FabricationPart>();
+            foreach (var fab in fabs)
+            {
+                Connector[] connectors = fab.ConnectorManager.Connectors.OfType<Connector>()
+                    .Where(x => x.Domain != Domain.DomainUndefined).ToArray();
+                FabricationPartType fabType = document.GetElement(fab.GetTypeId()) as FabricationPartType;
+                foreach (Connector c in connectors)
+                    yield return new HangarConnectorPart(c, fab, fabType);
+            }
+        }
+
+        private static MepPartsPointsViewModel CreateMepWizardModel(Document document, McIniFileBase iniFile,
+            SettingModel settingModel, RevitApplication revitApplication)
+        {
+            var displayUnitType = document.GetRevitDisplayUnitOfLength();
+            var inputData = GetAllPartConnectors(document).Select(x => new MepPartViewInputElement
+            {
+                Part = x,
+                Elevation = Math.Round(x.Connector.Origin.Z, iniFile.FormatHeights, MidpointRounding.AwayFromZero),
+                HangarType = x.FabricationPart.DomainType + " : " + x.FabricationPart.ServiceName + " : " + x.FabType.FamilyName
+            }).ToArray();
+
+            MepPartsPointsViewModel mepModel = new MepPartsPointsViewModel
+            {
+                InputData = inputData, Document = document, DisplayUnitType = displayUnitType
+            };
+            mepModel.PointSettingsModel.SymbolSize = settingModel.PointSize;
+            mepModel.DefineNumberModel.StartingPointNumber = settingModel.Groups.OrderByDescending(x => x.StartId).FirstOrDefault()?.StartId ?? 0;
+
+            // The tags are the literals the wizard looks the two items up by.
+            mepModel.RunOrPartSelectModel.Items.Add(new SelectModel.Item { DisplayName = Resources.Mep_Category_Runs, Tag = "include_runs", Checked = true });
+            mepModel.RunOrPartSelectModel.Items.Add(new SelectModel.Item { DisplayName = Resources.Mep_Category_Parts, Tag = "include_parts", Checked = true });
+            foreach (string type in inputData.Select(x => x.HangarType).Distinct().OrderBy(x => x))
+            {
+                mepModel.TypeSelectModel.Items.Add(new SelectModel.Item { DisplayName = type, Checked = true });
+            }
+
+            var hostParameters = inputData.SelectMany(MepPartViewInputElement.GetParameters)
+                .Where(x => x.HasValue && x.StorageType != StorageType.None)
+                .OrderBy(x => x.Definition.Name).ToArray();
+            mepModel.HostParameters = hostParameters;
+            mepModel.SelectNumberingAndDescriptionModel.HostParameterNames = hostParameters.Where(p => p.StorageType != StorageType.Double)
+                .Select(p => p.Definition.Name).Distinct().ToList().AsReadOnly();
+            mepModel.SelectNumberingAndDescriptionModel.DescriptionParameterNames = hostParameters.Select(p => p.Definition.Name).Distinct().ToList().AsReadOnly();
+            mepModel.SelectNumberingAndDescriptionModel.SelectedDescriptionParameter =
+                mepModel.SelectNumberingAndDescriptionModel.DescriptionParameterNames.FirstOrDefault();
+            mepModel.SelectNumberingAndDescriptionModel.SelectedHostParameter =
+                mepModel.SelectNumberingAndDescriptionModel.HostParameterNames.FirstOrDefault();
+            if (mepModel.SelectNumberingAndDescriptionModel.DescriptionParameterNames.Contains("Family and Type"))
+            {
+                mepModel.SelectNumberingAndDescriptionModel.SelectedDescriptionParameter = "Family and Type";
+                mepModel.SelectNumberingAndDescriptionModel.DescriptionMethodForPointDescription = DescriptionMethod.UsePropertyOfHostElement;
+            }
+
+            mepModel.TargetGroupModel.GroupNames = settingModel.Groups.Select(x => x.Name).ToList().AsReadOnly();
+            mepModel.TargetGroupModel.SelectedGroupName = settingModel.Group.Name;
+            mepModel.PointSettingsModel.Rotation = settingModel.Rotation;
+            mepModel.PointSettingsModel.ShiftNumber = 0;
+            mepModel.PointSettingsModel.FamilyTypes = revitApplication.BuiltInSymbols.Select(x => x.Name).ToList().AsReadOnly();
+            mepModel.PointSettingsModel.SelectedFamilyType = mepModel.PointSettingsModel.FamilyTypes.First();
+            mepModel.SelectedRouteModel.RoutingOrder = RoutingOrder.ByCreation;
+            mepModel.PointSettingsModel.SelectedPrefix = settingModel.Prefix;
+            return mepModel;
+        }
+    }
+}
