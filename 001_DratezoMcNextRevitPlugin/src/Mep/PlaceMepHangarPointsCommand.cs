@@ -65,18 +65,31 @@ namespace Dratezo.McNext.RevitPlugin.Mep
            
             // The transaction starts only after the wizard is confirmed, so cancelling leaves the
             // document untouched.
-            using (Transaction transaction = new Transaction(document, "Place Hangar Points")) 
+            PlacePreviewPoints(document, application1, revitApplication, settingModel, iniFile, mepModel.TargetGroupModel,
+                mepModel.PointSettingsModel, mepModel.PointPreviewModel, "Place Hangar Points");
+            
+            return Result.Succeeded;
+        }
+        /// <summary>
+        /// Places the previewed points in one transaction, in the chosen or a new group, and stores
+        /// the group's next number. The parts command places its points the same way.
+        /// </summary>
+        internal static void PlacePreviewPoints(Document document, Autodesk.Revit.ApplicationServices.Application application1,
+            RevitApplication revitApplication, SettingModel settingModel, McIniFileBase iniFile, TargetGroupModel targetGroupModel,
+            PointSettingsModel pointSettingsModel, PointPreviewModel pointPreviewModel, string transactionName)
+        {
+            using (Transaction transaction = new Transaction(document, transactionName)) 
             {
                 transaction.Start();
                 // SingleOrDefault throws if two point symbols share the selected name.
                 FamilySymbol pointFamily =
-                    document.GetPointFamilySymbols().SingleOrDefault(x => x.Name == mepModel.PointSettingsModel.SelectedFamilyType);
+                    document.GetPointFamilySymbols().SingleOrDefault(x => x.Name == pointSettingsModel.SelectedFamilyType);
                 Transform targetCoordinateSystem = revitApplication.GetTransformationMatrix(document);
 
                 string groupName; 
-                if (mepModel.TargetGroupModel.TargetGroupMethod == TargetGroupMethod.CreateNewGroup)
+                if (targetGroupModel.TargetGroupMethod == TargetGroupMethod.CreateNewGroup)
                 {
-                    groupName = mepModel.TargetGroupModel.NewGroupName;
+                    groupName = targetGroupModel.NewGroupName;
                     // The new group starts at 1 and is saved before any point is placed, so the
                     // StartId lookup after the loop can find it.
                     settingModel.Groups.Add(new PointGroup(groupName, 1));
@@ -84,32 +97,30 @@ namespace Dratezo.McNext.RevitPlugin.Mep
                 }
                 else
                 {
-                    groupName = mepModel.TargetGroupModel.SelectedGroupName;
+                    groupName = targetGroupModel.SelectedGroupName;
                 }
 
-                foreach (PreviewPoint p in mepModel.PointPreviewModel.Points)
+                foreach (PreviewPoint p in pointPreviewModel.Points)
                 {
                     Point newPoint = new Point(new XYZ(p.X, p.Y, p.Z), (UnitKind)settingModel.UnitType, targetCoordinateSystem)
-                        { Number = p.Number, Corner = Corner.TopLeft, GroupName = groupName, Rotation = mepModel.PointSettingsModel.Rotation,PointSize = mepModel.PointSettingsModel.SymbolSize,Description = p.Description};
+                        { Number = p.Number, Corner = Corner.TopLeft, GroupName = groupName, Rotation = pointSettingsModel.Rotation,PointSize = pointSettingsModel.SymbolSize,Description = p.Description};
                     newPoint.AddToDocument(document, pointFamily,Annotation.PointNumber,revitApplication,iniFile.CoordinateOrder,iniFile.FormatCoordinates,iniFile.FormatHeights);
                     // Rotate is only called for a non-zero angle, and only after the point is
                     // added to the document.
-                    if (mepModel.PointSettingsModel.Rotation != 0d)
+                    if (pointSettingsModel.Rotation != 0d)
                     {
-                        newPoint.Rotate(application1, mepModel.PointSettingsModel.Rotation);
+                        newPoint.Rotate(application1, pointSettingsModel.Rotation);
                     }
-                    
+                
                 }
 
                 // Single throws if no group, or more than one group, has this name; that happens
                 // before Commit, so no points are kept. StartId becomes NextNumber so the next run
                 // continues numbering.
-                settingModel.Groups.Single(x => x.Name == groupName).StartId = mepModel.PointPreviewModel.NextNumber;
+                settingModel.Groups.Single(x => x.Name == groupName).StartId = pointPreviewModel.NextNumber;
                 settingModel.Save();
                 transaction.Commit();
             }
-            
-            return Result.Succeeded;
         }
         /// <summary>
         /// This is lazily evaluated; CreateMepWizardModel enumerates it once with ToArray.

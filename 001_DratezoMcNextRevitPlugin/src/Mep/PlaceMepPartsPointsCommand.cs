@@ -53,40 +53,8 @@ namespace Dratezo.McNext.RevitPlugin.Mep
             if (!(mepWizard.ShowDialog() ?? false))
                 return Result.Cancelled;
 
-            using (Transaction transaction = new Transaction(document, "Place Part Points"))
-            {
-                transaction.Start();
-                FamilySymbol pointFamily =
-                    document.GetPointFamilySymbols().SingleOrDefault(x => x.Name == mepModel.PointSettingsModel.SelectedFamilyType);
-                Transform targetCoordinateSystem = revitApplication.GetTransformationMatrix(document);
-
-                string groupName;
-                if (mepModel.TargetGroupModel.TargetGroupMethod == TargetGroupMethod.CreateNewGroup)
-                {
-                    groupName = mepModel.TargetGroupModel.NewGroupName;
-                    settingModel.Groups.Add(new PointGroup(groupName, 1));
-                    settingModel.Save();
-                }
-                else
-                {
-                    groupName = mepModel.TargetGroupModel.SelectedGroupName;
-                }
-
-                foreach (PreviewPoint p in mepModel.PointPreviewModel.Points)
-                {
-                    Point newPoint = new Point(new XYZ(p.X, p.Y, p.Z), (UnitKind)settingModel.UnitType, targetCoordinateSystem)
-                        { Number = p.Number, Corner = Corner.TopLeft, GroupName = groupName, Rotation = mepModel.PointSettingsModel.Rotation, PointSize = mepModel.PointSettingsModel.SymbolSize, Description = p.Description };
-                    newPoint.AddToDocument(document, pointFamily, Annotation.PointNumber, revitApplication, iniFile.CoordinateOrder, iniFile.FormatCoordinates, iniFile.FormatHeights);
-                    if (mepModel.PointSettingsModel.Rotation != 0d)
-                    {
-                        newPoint.Rotate(application.Application, mepModel.PointSettingsModel.Rotation);
-                    }
-                }
-
-                settingModel.Groups.Single(x => x.Name == groupName).StartId = mepModel.PointPreviewModel.NextNumber;
-                settingModel.Save();
-                transaction.Commit();
-            }
+            PlaceMepHangarPointsCommand.PlacePreviewPoints(document, application.Application, revitApplication, settingModel, iniFile,
+                mepModel.TargetGroupModel, mepModel.PointSettingsModel, mepModel.PointPreviewModel, "Place Part Points");
 
             return Result.Succeeded;
         }

@@ -1,25 +1,10 @@
-using System.Collections.Generic;
-using System.Linq;
-using Autodesk.Revit.DB;
-
 namespace Dratezo.McNext.RevitPlugin.Mep.Wizard
 {
     /// <summary>
-    /// One hanger connector of a fabrication part, as the hangar wizard filters it.
+    /// One hanger connector of a fabrication part, as the hangar wizard filters it: the same data as
+    /// a parts wizard element.
     /// </summary>
-    public class MepHangarConnectorPartViewInputElement
+    public class MepHangarConnectorPartViewInputElement : MepPartViewInputElement
     {
-        public HangarConnectorPart Part { get; set; }
-
-        /// <summary>Connector elevation in feet, rounded as the elevation list is.</summary>
-        public double Elevation { get; set; }
-
-        public string HangarType { get; set; }
-
-        /// <summary>The parameters of the fabrication part the connector belongs to.</summary>
-        public static IEnumerable<Parameter> GetParameters(MepHangarConnectorPartViewInputElement element)
-        {
-            return element.Part.FabricationPart.Parameters.OfType<Parameter>();
-        }
     }
 }

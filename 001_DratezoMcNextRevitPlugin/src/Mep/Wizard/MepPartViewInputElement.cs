@@ -5,7 +5,8 @@ using Autodesk.Revit.DB;
 namespace Dratezo.McNext.RevitPlugin.Mep.Wizard
 {
     /// <summary>
-    /// One connector of a fabrication part (run or part), as the parts wizard filters it.
+    /// One connector of a fabrication part (run or part), as the parts wizard filters it; the hangar
+    /// wizard uses it for hanger connectors.
     /// </summary>
     public class MepPartViewInputElement
     {
