@@ -29,8 +29,9 @@ namespace McNext.Tests
         [Theory]
         [InlineData(TargetGroupMethod.CreateNewGroup, "Walls", false)]
         [InlineData(TargetGroupMethod.CreateNewGroup, "Roof", true)]
+        [InlineData(TargetGroupMethod.CreateNewGroup, " ", false)]
         [InlineData(TargetGroupMethod.UseExistingGroup, "Walls", true)]
-        public void A_new_target_group_may_not_take_an_existing_name(TargetGroupMethod method, string newGroupName, bool canContinue)
+        public void A_new_target_group_needs_a_name_no_group_has(TargetGroupMethod method, string newGroupName, bool canContinue)
         {
             var model = new TargetGroupModel
             {

@@ -1,8 +1,11 @@
 using System;
+using System.Linq;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using Dratezo.Shared;
 using Dratezo.Shared.Export;
+using Dratezo.Shared.Points;
 using Dratezo.Shared.Utilities;
 
 namespace Dratezo.McNext.RevitPlugin.Export
@@ -25,13 +28,15 @@ namespace Dratezo.McNext.RevitPlugin.Export
 
             try
             {
-                GetExternalApplication<RevitApplication>(commandData.Application);
+                var revitApplication = GetExternalApplication<RevitApplication>(commandData.Application);
 
                 var document = commandData.Application.ActiveUIDocument.Document;
                 var store = new ExportSettingsSchemaStore(document, RevitApplication.ApplicationId);
                 var exportSettings = store.Retrieve();
+                // The groups the export writes: those of the document and of the settings.
+                var pointGroups = PointGroup.FromDocument(document, UnitKind.Meters, revitApplication, new Settings.SettingModel(document, revitApplication).Groups);
 
-                var exportSettingsWindow = new ExportSettingsWindow { DataContext = exportSettings };
+                var exportSettingsWindow = new ExportSettingsWindow(exportSettings, pointGroups.Select(x => x.Name));
                 if (exportSettingsWindow.ShowDialog() != true)
                 {
                     return Result.Cancelled;

@@ -90,6 +90,8 @@ namespace Dratezo.McNext.RevitPlugin.ViewModels
         };
         selectedMarkerGroups.Add( selectedMarkerGroup );
       }
+      OnPropertyChanged( nameof( SelectedMarkerGroups ) );
+      OnPropertyChanged( nameof( SelectedMarkerGroupCount ) );
     }
   }
 

@@ -91,6 +91,8 @@ namespace Dratezo.McNext.RevitPlugin.ViewModels
                     };
                 selectedPoints.Add(point);
             }
+            OnPropertyChanged("SelectedPoints");
+            OnPropertyChanged("SelectedPointCount");
         }
     }
 }

@@ -339,9 +339,11 @@ namespace Dratezo.McNext.RevitPlugin.ViewModels
 			var numberProperties = parameters.Where(p => p.StorageType != StorageType.Double).Select(p => p.Definition.Name).Distinct();
 
 			NumberProperties = new ReadOnlyCollection<string>(numberProperties.ToArray());
+			OnPropertyChanged(nameof(NumberProperties));
 			var descriptionProperties = parameters.Select(p => p.Definition.Name).Distinct();
 
 			DescriptionProperties = new ReadOnlyCollection<string>(descriptionProperties.ToArray());
+			OnPropertyChanged(nameof(DescriptionProperties));
 
 			// A previous choice is kept while it is still offered. Otherwise the first name is
 			// chosen, or null when there are none.

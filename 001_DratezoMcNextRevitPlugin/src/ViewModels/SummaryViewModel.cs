@@ -241,6 +241,7 @@ namespace Dratezo.McNext.RevitPlugin.ViewModels
             set
             {
                 this.Model.ShiftZFixed = value == Resources.ZShiftFixed;
+                this.OnPropertyChanged("ShiftZType");
             }
         }
 
@@ -256,6 +257,8 @@ namespace Dratezo.McNext.RevitPlugin.ViewModels
                 this.points = new ObservableCollection<SummaryPointViewModel>(
                     this.UndoPoints.Select(
                         x => new SummaryPointViewModel(x, this, this.pointSettings, this.epsilonXy, this.epsilonZ)));
+                this.OnPropertyChanged("Points");
+                this.OnPropertyChanged("PointCount");
             }
         }
     }

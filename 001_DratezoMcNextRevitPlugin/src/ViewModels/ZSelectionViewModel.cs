@@ -81,6 +81,7 @@ namespace Dratezo.McNext.RevitPlugin.ViewModels
                     (c, d) => OnPropertyChanged("AllSelected");
                 selectedElevations.Add(elevation);
             }
+            OnPropertyChanged("SelectedElevations");
         }
     }
 }

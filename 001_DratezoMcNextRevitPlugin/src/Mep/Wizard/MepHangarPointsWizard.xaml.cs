@@ -85,6 +85,13 @@ namespace Dratezo.McNext.RevitPlugin.Mep.Wizard
         private void WizardPage_OnModifiersCommit(object sender, WizardPageConfirmEventArgs e)
         {
             var model = (MepHangarPointsViewModel) DataContext;
+            // The page stays until a new group has a name that no group has yet.
+            if (!model.TargetGroupModel.CanContinue)
+            {
+                e.Cancel = true;
+
+                return;
+            }
 
             var allConnectors = model.InputData;
 

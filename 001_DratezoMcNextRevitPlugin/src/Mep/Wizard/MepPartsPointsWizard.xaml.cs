@@ -89,6 +89,14 @@ public partial class MepPartsPointsWizard
         AvalonWizard.WizardPageConfirmEventArgs e)
     {
         MepPartsPointsViewModel model = (MepPartsPointsViewModel)DataContext;
+        // The page stays until a new group has a name that no group has yet.
+        if (!model.TargetGroupModel.CanContinue)
+        {
+            e.Cancel = true;
+
+            return;
+        }
+
         MepPartViewInputElement[] inputItems = model.InputData;
 
         string[] includedHangarTypes = model.TypeSelectModel.Items.Where(x => x.Checked)

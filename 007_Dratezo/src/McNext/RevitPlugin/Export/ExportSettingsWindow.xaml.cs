@@ -1,4 +1,8 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
+using Dratezo.McNext.RevitPlugin.Controls;
+using Dratezo.Shared.Export;
 
 namespace Dratezo.McNext.RevitPlugin.Export;
 /// <summary>
@@ -6,10 +10,25 @@ namespace Dratezo.McNext.RevitPlugin.Export;
 /// </summary>
 public partial class ExportSettingsWindow : Window
 {
-    public ExportSettingsWindow()
+    /// <summary>
+    /// Lists every point group, the ignored ones unchecked. An ignored name that no group has any
+    /// more stays in the list, so it is kept.
+    /// </summary>
+    public ExportSettingsWindow(ExportSettingsModel exportSettings, IEnumerable<string> pointGroups)
     {
+        foreach (var name in pointGroups.Union(exportSettings.IgnoredGroups).OrderBy(x => x))
+        {
+            PointGroups.Items.Add(new SelectModel.Item { DisplayName = name, Checked = !exportSettings.IgnoredGroups.Contains(name) });
+        }
+
+        DataContext = exportSettings;
         InitializeComponent();
     }
+
+    /// <summary>
+    /// Export on (checked) or off of each point group.
+    /// </summary>
+    public SelectModel PointGroups { get; } = new SelectModel();
 
     void Cancel_OnClick(object sender, RoutedEventArgs e)
     {
@@ -20,6 +39,8 @@ public partial class ExportSettingsWindow : Window
 
     void Ok_OnClick(object sender, RoutedEventArgs e)
     {
+        // The unchecked groups are the ones the export leaves out.
+        ((ExportSettingsModel)DataContext).IgnoredGroups = PointGroups.Items.Where(x => !x.Checked).Select(x => x.DisplayName).ToList();
         DialogResult = true;
         Close();
     }

@@ -76,8 +76,8 @@ public class TargetGroupModel : INotifyPropertyChanged, IDataErrorInfo
    }
 
    /// <summary>
-   /// True when Error is null or blank, which holds unless a new group name duplicates an existing
-   /// one.
+   /// True when Error is null or blank, which holds unless a new group name is blank or duplicates
+   /// an existing one.
    /// </summary>
    public bool CanContinue => string.IsNullOrWhiteSpace(Error);
 
@@ -115,6 +115,11 @@ public class TargetGroupModel : INotifyPropertyChanged, IDataErrorInfo
          // no duplicate.
          if (columnName == nameof(NewGroupName) && TargetGroupMethod == TargetGroupMethod.CreateNewGroup)
          {
+            if (string.IsNullOrWhiteSpace(NewGroupName))
+            {
+               return Properties.Resources.GroupNull;
+            }
+
             bool groupExists = GroupNames?.Contains(NewGroupName) ?? false;
 
             if (groupExists)
