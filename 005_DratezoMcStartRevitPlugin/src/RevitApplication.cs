@@ -248,8 +248,8 @@ namespace Dratezo.McStart.RevitPlugin
                                       new PointGroup(MeasurementPointSymbolName, 1)
                                   };
 
-                    // Points are read in meters here, whatever unit the setting model holds.
-                    var points = PointGroup.FromDocument(e.Document, (UnitKind)UnitTypeId.Meters, this, options);
+                    // Points are read in the document's length unit, the unit the file is read in.
+                    var points = PointGroup.FromDocument(e.Document, settingModel.UnitType, this, options);
 
                     importCommand.ImportFromFile(e.Document, points, settingModel, this);
                 }

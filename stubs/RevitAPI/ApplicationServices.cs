@@ -31,7 +31,12 @@ namespace Autodesk.Revit.ApplicationServices
 
         public void RaiseDocumentChanged(DocumentChangedEventArgs args) => DocumentChanged?.Invoke(this, args);
 
-        public void RaiseDocumentOpened(Document document) => DocumentOpened?.Invoke(this, new DocumentOpenedEventArgs(document));
+        /// <summary>Opens a document: it joins Documents, then DocumentOpened is raised.</summary>
+        public void RaiseDocumentOpened(Document document)
+        {
+            Documents.Insert(document);
+            DocumentOpened?.Invoke(this, new DocumentOpenedEventArgs(document));
+        }
     }
 
     /// <summary>The application as add-ins see it at startup: the same journal and events.</summary>

@@ -34,7 +34,8 @@ namespace Autodesk.Revit.DB
         public ProjectLocation Duplicate(string name)
         {
             var copy = new ProjectLocation { Name = name };
-            copy._positions.AddRange(_positions);
+            copy._point = _point;
+            copy._position = _position;
             Document?.AddElement(copy);
             return copy;
         }

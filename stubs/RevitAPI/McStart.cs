@@ -1,7 +1,6 @@
 // Plain stand-in for the Revit API: the members the McStart add-in calls that the rest of the
 // stand-in lacks. Revit is the host and is not rebuilt.
 using System;
-using System.Collections.Generic;
 
 namespace Autodesk.Revit.DB
 {
@@ -37,28 +36,25 @@ namespace Autodesk.Revit.DB
         public double Angle { get; set; }
     }
 
-    /// <summary>Keeps the position given for a point; any other point reads the zero position.</summary>
+    /// <summary>
+    /// Keeps the position last given for a point. Any point reads its position from it: turned about
+    /// the Z axis through the given point by the angle, then shifted by the offsets.
+    /// </summary>
     public partial class ProjectLocation : Element
     {
-        private readonly List<KeyValuePair<XYZ, ProjectPosition>> _positions = new List<KeyValuePair<XYZ, ProjectPosition>>();
+        private XYZ _point = XYZ.Zero;
+        private ProjectPosition _position = new ProjectPosition(0, 0, 0, 0);
 
         public ProjectPosition GetProjectPosition(XYZ point)
         {
-            foreach (KeyValuePair<XYZ, ProjectPosition> pair in _positions)
-            {
-                if (pair.Key.IsAlmostEqualTo(point))
-                {
-                    return new ProjectPosition(pair.Value.EastWest, pair.Value.NorthSouth, pair.Value.Elevation, pair.Value.Angle);
-                }
-            }
-
-            return new ProjectPosition(0, 0, 0, 0);
+            XYZ turned = Transform.CreateRotation(XYZ.BasisZ, _position.Angle).OfVector(point - _point);
+            return new ProjectPosition(_position.EastWest + turned.X, _position.NorthSouth + turned.Y, _position.Elevation + turned.Z, _position.Angle);
         }
 
         public void SetProjectPosition(XYZ point, ProjectPosition position)
         {
-            _positions.RemoveAll(pair => pair.Key.IsAlmostEqualTo(point));
-            _positions.Add(new KeyValuePair<XYZ, ProjectPosition>(point, position));
+            _point = point;
+            _position = position;
         }
     }
 }
