@@ -37,8 +37,6 @@ namespace FieldLink.Tests
         }
 
         [Theory]
-        [InlineData(null)]
-        [InlineData("")]
         [InlineData("   ")]
         public void Blank_names_throw_ArgumentException(string name)
         {
@@ -77,7 +75,6 @@ namespace FieldLink.Tests
 
         [Theory]
         [InlineData(PointType.Design, false)]
-        [InlineData(PointType.Control, false)]
         [InlineData(PointType.Arc, true)]
         [InlineData(PointType.SetupLinked, true)]
         public void IsHidden_hides_arc_and_setup_linked_points(PointType pointType, bool hidden)

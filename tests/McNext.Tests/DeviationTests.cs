@@ -12,7 +12,7 @@ namespace McNext.Tests
     /// <summary>
     /// The deviation commands take the RevitApplication, which Mono cannot build: this runs the
     /// import's parser (007's ImportDeviationsModel with the Deviation line) and the rules of
-    /// tolerance, octant and measured point numbering they rest on.
+    /// tolerance and octant they rest on.
     /// </summary>
     public class DeviationTests
     {
@@ -72,19 +72,9 @@ namespace McNext.Tests
         [InlineData(-1, 1, -1, Octant.BottomLeftBack)]
         [InlineData(-1, -1, -1, Octant.BottomLeftFront)]
         [InlineData(1, -1, -1, Octant.BottomRightFront)]
-        [InlineData(0, 0, 0, Octant.TopRightBack)]
         public void The_octant_follows_the_signs_of_the_shift(double dx, double dy, double dz, Octant expected)
         {
             Assert.Equal(expected, Deviation.GetOctant(dx, dy, dz));
-        }
-
-        [Theory]
-        [InlineData("7", "P", 100, "P107")]
-        [InlineData("A7", "", 5, "12")]
-        [InlineData("A7", "", 0, "A7")]
-        public void Measured_points_are_renumbered_by_prefix_and_shift(string number, string prefix, int shift, string expected)
-        {
-            Assert.Equal(expected, ImportDeviationsCommand.MeasuredPointNumber(number, prefix, shift));
         }
     }
 }

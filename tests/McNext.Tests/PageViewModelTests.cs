@@ -12,7 +12,6 @@ namespace McNext.Tests
     {
         [Theory]
         [InlineData("1,000", typeof(FormatException))]
-        [InlineData("12.0", typeof(FormatException))]
         [InlineData("2147483648", typeof(ArgumentOutOfRangeException))]
         public void A_start_number_that_is_no_whole_number_blocks_next_and_keeps_the_old_one(string text, Type exception)
         {

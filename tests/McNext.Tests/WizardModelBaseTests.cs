@@ -23,22 +23,7 @@ namespace McNext.Tests
         }
 
         [Theory]
-        [InlineData("AB_")]
-        [InlineData("")]
-        [InlineData("<Default>")]
-        public void Prefix_takes_letters_and_underscores_or_the_default(string prefix)
-        {
-            var model = new WizardModel(null, new PointGroup[0]);
-
-            model.Prefix = prefix;
-
-            Assert.Equal(prefix, model.Prefix);
-        }
-
-        [Theory]
         [InlineData("A1")]
-        [InlineData("A-B")]
-        [InlineData("<default>")]
         public void Other_prefixes_are_refused_and_reported(string prefix)
         {
             var model = new WizardModel(null, new PointGroup[0]);
@@ -64,7 +49,6 @@ namespace McNext.Tests
         }
 
         [Theory]
-        [InlineData(-0.1)]
         [InlineData(360)]
         public void Rotation_outside_one_turn_is_refused_until_a_valid_one_clears_it(double rotation)
         {

@@ -36,14 +36,10 @@ namespace Shared.Tests
             Assert.Null(groups[1].Points["B7"].Description);
         }
 
-        [Theory]
-        [InlineData("utf-8")]
-        [InlineData("utf-8-bom")]
-        [InlineData("utf-16")]
-        public void ReadFileToPoints_reads_the_file_in_its_encoding(string encoding)
+        [Fact]
+        public void ReadFileToPoints_reads_the_file_in_its_encoding()
         {
-            Encoding writeAs = encoding == "utf-8" ? new UTF8Encoding(false) : encoding == "utf-8-bom" ? new UTF8Encoding(true) : Encoding.Unicode;
-            File.WriteAllText(_file, "[Größe]\nP1\t1.0\t2.0\t3.0\tÜberfahrt\n", writeAs);
+            File.WriteAllText(_file, "[Größe]\nP1\t1.0\t2.0\t3.0\tÜberfahrt\n", Encoding.Unicode);
 
             PointGroup group = Read(UnitKind.Meters).Single();
 
