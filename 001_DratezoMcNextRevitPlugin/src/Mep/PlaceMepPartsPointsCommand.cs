@@ -22,22 +22,12 @@ namespace Dratezo.McNext.RevitPlugin.Mep
     [Transaction(TransactionMode.Manual)]
     public class PlaceMepPartsPointsCommand : IExternalCommand, IExternalCommandAvailability
     {
-        public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories)
-        {
-            try
-            {
-                if (applicationData.ActiveUIDocument == null || applicationData.ActiveUIDocument.Document == null)
-                    return false;
-                var app = applicationData.GetExternalApplication<RevitApplication>();
-                var document = applicationData.ActiveUIDocument.Document;
-                return !app.Upgrader.NeedsUpgrade(document) && new FilteredElementCollector(document)
-                    .OfClass(typeof(FabricationPart)).Any();
-            }
-            catch
-            {
-                return false;
-            }
-        }
+        /// <summary>
+        /// Offered where the hangar command is: a document that needs no upgrade and holds
+        /// fabrication parts.
+        /// </summary>
+        public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories) =>
+            new PlaceMepHangarPointsCommand().IsCommandAvailable(applicationData, selectedCategories);
 
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
