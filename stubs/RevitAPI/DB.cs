@@ -396,6 +396,7 @@ namespace Autodesk.Revit.DB
             return element.Id;
         }
 
+        /// <summary>Deletes the element and the tags on it, as Revit deletes what depends on an element.</summary>
         public ICollection<ElementId> Delete(ElementId elementId)
         {
             if (!_elements.TryGetValue(elementId, out Element element))
@@ -403,13 +404,20 @@ namespace Autodesk.Revit.DB
                 return new List<ElementId>();
             }
 
+            List<IndependentTag> tags = _elements.Values.OfType<IndependentTag>().Where(t => t.GetTaggedLocalElements().Contains(element)).ToList();
             _elements.Remove(elementId);
             if (_openTransaction != null)
             {
                 _deleted.Add(element);
             }
 
-            return new List<ElementId> { elementId };
+            var deleted = new List<ElementId> { elementId };
+            foreach (IndependentTag tag in tags)
+            {
+                deleted.AddRange(Delete(tag.Id));
+            }
+
+            return deleted;
         }
 
         public void Regenerate()

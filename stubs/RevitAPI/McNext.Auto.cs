@@ -67,6 +67,9 @@ namespace Autodesk.Revit.DB
         /// <summary>The point at a parameter; normalized runs from 0 (start) to 1 (end).</summary>
         public abstract XYZ Evaluate(double parameter, bool normalized);
 
+        /// <summary>A copy of the curve moved by a transform.</summary>
+        public abstract Curve CreateTransformed(Transform transform);
+
         /// <summary>
         /// Where two curves cross. Two lines meet in one point within both segments (Overlap), or not
         /// (Disjoint); other curves are intersected as polylines through 64 evaluated points.
@@ -135,6 +138,9 @@ namespace Autodesk.Revit.DB
     {
         public override XYZ Evaluate(double parameter, bool normalized) =>
             GetEndPoint(0) + (GetEndPoint(1) - GetEndPoint(0)) * (normalized ? parameter : parameter / Length);
+
+        public override Curve CreateTransformed(Transform transform) =>
+            CreateBound(transform.OfPoint(GetEndPoint(0)), transform.OfPoint(GetEndPoint(1)));
     }
 
     public partial class Arc : Curve
@@ -173,6 +179,9 @@ namespace Autodesk.Revit.DB
         }
 
         public override XYZ GetEndPoint(int index) => Evaluate(index == 0 ? 0 : 1, true);
+
+        public override Curve CreateTransformed(Transform transform) =>
+            Create(transform.OfPoint(Center), Radius, StartAngle, EndAngle, transform.OfVector(XDirection), transform.OfVector(YDirection));
     }
 
     public partial class Ellipse : Curve
@@ -212,6 +221,9 @@ namespace Autodesk.Revit.DB
         }
 
         public override XYZ GetEndPoint(int index) => Evaluate(index == 0 ? 0 : 1, true);
+
+        public override Curve CreateTransformed(Transform transform) =>
+            CreateCurve(transform.OfPoint(Center), RadiusX, RadiusY, transform.OfVector(XDirection), transform.OfVector(YDirection), StartParameter, EndParameter);
     }
 
     /// <summary>A spline through its control points (evaluated as the polyline joining them).</summary>
@@ -229,6 +241,8 @@ namespace Autodesk.Revit.DB
         public override XYZ Evaluate(double parameter, bool normalized) => PolylinePoint(CtrlPoints, parameter);
 
         public override XYZ GetEndPoint(int index) => index == 0 ? CtrlPoints.First() : CtrlPoints.Last();
+
+        public override Curve CreateTransformed(Transform transform) => Create(CtrlPoints.Select(transform.OfPoint).ToList(), null);
 
         internal static XYZ PolylinePoint(IList<XYZ> points, double parameter)
         {
@@ -273,6 +287,8 @@ namespace Autodesk.Revit.DB
         }
 
         public override XYZ GetEndPoint(int index) => index == 0 ? ControlPoints.First() : ControlPoints.Last();
+
+        public override Curve CreateTransformed(Transform transform) => Create(ControlPoints.Select(transform.OfPoint).ToList(), false);
     }
 
     public partial class LocationCurve : Location
@@ -335,16 +351,46 @@ namespace Autodesk.Revit.DB
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
-        /// <summary>The objects moved by a transform (lines, points, meshes, polylines; others as they are).</summary>
+        /// <summary>Every object moved by a transform, as Revit hands back an instance's geometry placed.</summary>
         internal GeometryElement GetTransformed(Transform transform) =>
-            new GeometryElement(_objects.Select(o => o switch
+            new GeometryElement(_objects.Select(o => Transformed(o, transform)));
+
+        private static GeometryObject Transformed(GeometryObject geometryObject, Transform transform)
+        {
+            switch (geometryObject)
             {
-                Line line => Line.CreateBound(transform.OfPoint(line.GetEndPoint(0)), transform.OfPoint(line.GetEndPoint(1))),
-                Point point => Point.Create(transform.OfPoint(point.Coord)),
-                Mesh mesh => new Mesh(mesh.Vertices.Select(transform.OfPoint).ToList(), mesh.Triangles),
-                PolyLine polyLine => PolyLine.Create(polyLine.GetCoordinates().Select(transform.OfPoint).ToList()),
-                _ => o
-            }));
+                case Curve curve:
+                    return curve.CreateTransformed(transform);
+                case Point point:
+                    return Point.Create(transform.OfPoint(point.Coord));
+                case Mesh mesh:
+                    return new Mesh(mesh.Vertices.Select(transform.OfPoint).ToList(), mesh.Triangles);
+                case PolyLine polyLine:
+                    return PolyLine.Create(polyLine.GetCoordinates().Select(transform.OfPoint).ToList());
+                case Edge edge:
+                    return new Edge(edge.AsCurve().CreateTransformed(transform));
+                case Face face:
+                    var loops = new EdgeArrayArray(face.EdgeLoops.Cast<EdgeArray>()
+                        .Select(loop => new EdgeArray(loop.Cast<Edge>().Select(e => (Edge)Transformed(e, transform)))));
+                    return face is PlanarFace planarFace ? new PlanarFace(loops, transform.OfVector(planarFace.FaceNormal)) : new Face(loops);
+                case Solid solid:
+                    return new Solid(solid.Faces.Cast<Face>().Select(f => (Face)Transformed(f, transform)));
+                case Profile profile:
+                    var moved = new Profile();
+                    foreach (Curve curve in profile.Curves)
+                    {
+                        moved.Curves.Append(curve.CreateTransformed(transform));
+                    }
+
+                    return moved;
+                case GeometryElement element:
+                    return element.GetTransformed(transform);
+                case GeometryInstance instance:
+                    return new GeometryInstance(instance.SymbolGeometry, transform.Multiply(instance.Transform));
+                default:
+                    return geometryObject;
+            }
+        }
     }
 
     /// <summary>The symbol geometry of a family instance, placed by the instance's transform.</summary>

@@ -56,6 +56,7 @@ namespace Dratezo.McNext.RevitPlugin.Autoplace
     /// </summary>
     public void ApplySelection(IEnumerable<MarkerGroup> selectedMarkerGroups)
     {
+      Points = new List<Shared.Points.Point>();
       var holderInstances = new List<FamilyInstance>();
 
       var startNumber = settingModel.Group.StartId;
