@@ -165,14 +165,16 @@ namespace Dratezo.McNext.RevitPlugin.AutoGeometry {
                         // Only top-level elements widen the octree extents. Sub-components pushed
                         // below do not.
                         var boundingBox = element.get_BoundingBox( null );
-                        var min = boundingBox.Min;
-                        var max = boundingBox.Max;
-                        if(min.X < minX) { minX = min.X; }
-                        if(min.Y < minY) { minY = min.Y; }
-                        if(min.Z < minZ) { minZ = min.Z; }
-                        if(max.X > maxX) { maxX = max.X; }
-                        if(max.Y > maxY) { maxY = max.Y; }
-                        if(max.Z > maxZ) { maxZ = max.Z; }
+                        if(boundingBox != null) {
+                            var min = boundingBox.Min;
+                            var max = boundingBox.Max;
+                            if(min.X < minX) { minX = min.X; }
+                            if(min.Y < minY) { minY = min.Y; }
+                            if(min.Z < minZ) { minZ = min.Z; }
+                            if(max.X > maxX) { maxX = max.X; }
+                            if(max.Y > maxY) { maxY = max.Y; }
+                            if(max.Z > maxZ) { maxZ = max.Z; }
+                        }
 
                         // Sub-components are added only when Instances is set, so nested families
                         // are walked depth first.
@@ -275,6 +277,8 @@ namespace Dratezo.McNext.RevitPlugin.AutoGeometry {
                                      Transform transformation ) {
             var counter = startId;
             var distanceOnCurve = DistanceOnCurve;
+            var useMinimumDistanceOnCurve = UseMinimumDistanceOnCurve && distanceOnCurve > 0;
+            var useSegments = UseSegments && Segments > 0;
             // Same unit conversion as the tolerance. For example, 500 mm becomes about 1.64 ft.
             if(units == UnitKind.Millimeters) {
                 distanceOnCurve /= 12.0 * 25.4;
@@ -308,11 +312,11 @@ namespace Dratezo.McNext.RevitPlugin.AutoGeometry {
                                 // example, length 10 ft and distance 3 ft give 4 segments and 5
                                 // points. With both options, the larger count wins.
                                 var segments = 1;
-                                if(UseMinimumDistanceOnCurve && UseSegments) {
+                                if(useMinimumDistanceOnCurve && useSegments) {
                                     segments = System.Math.Max( Segments, System.Convert.ToInt32( System.Math.Ceiling( arc.ApproximateLength / distanceOnCurve ) ) );
-                                } else if(UseMinimumDistanceOnCurve) {
+                                } else if(useMinimumDistanceOnCurve) {
                                     segments = System.Convert.ToInt32( System.Math.Ceiling( arc.ApproximateLength / distanceOnCurve ) );
-                                } else if(UseSegments) {
+                                } else if(useSegments) {
                                     segments = Segments;
                                 }
 
@@ -330,14 +334,14 @@ namespace Dratezo.McNext.RevitPlugin.AutoGeometry {
                             }
                             if(Ellipses) {
                                 var segments = 1;
-                                if(UseMinimumDistanceOnCurve && UseSegments) {
+                                if(useMinimumDistanceOnCurve && useSegments) {
                                     segments = System.Math.Max( Segments,
                                                                   System.Convert.ToInt32( System.Math.Ceiling( ellipse.ApproximateLength /
                                                                                                  distanceOnCurve ) ) );
-                                } else if(UseMinimumDistanceOnCurve) {
+                                } else if(useMinimumDistanceOnCurve) {
                                     segments = System.Convert
                                                      .ToInt32( System.Math.Ceiling( ellipse.ApproximateLength / distanceOnCurve ) );
-                                } else if(UseSegments) {
+                                } else if(useSegments) {
                                     segments = Segments;
                                 }
 
@@ -356,13 +360,13 @@ namespace Dratezo.McNext.RevitPlugin.AutoGeometry {
                         } else if(curve is HermiteSpline hermite && HermiteSplines) {
                             {
                                 var segments = 1;
-                                if(UseMinimumDistanceOnCurve && UseSegments) {
+                                if(useMinimumDistanceOnCurve && useSegments) {
                                     segments = System.Math.Max( Segments,
                                                                   System.Convert.ToInt32( System.Math.Ceiling( hermite.ApproximateLength /
                                                                                                  distanceOnCurve ) ) );
-                                } else if(UseMinimumDistanceOnCurve) {
+                                } else if(useMinimumDistanceOnCurve) {
                                     segments = System.Convert.ToInt32( System.Math.Ceiling( hermite.ApproximateLength / distanceOnCurve ) );
-                                } else if(UseSegments) {
+                                } else if(useSegments) {
                                     segments = Segments;
                                 }
 
