@@ -1183,6 +1183,12 @@ namespace Autodesk.Revit.DB
             return this;
         }
 
+        public FilteredElementCollector WhereElementIsNotElementType()
+        {
+            _filters.Add(e => !(e is ElementType));
+            return this;
+        }
+
         public IList<Element> ToElements() => this.ToList();
 
         public IEnumerator<Element> GetEnumerator() =>

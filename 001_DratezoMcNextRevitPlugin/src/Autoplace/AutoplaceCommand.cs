@@ -424,7 +424,7 @@ namespace Dratezo.McNext.RevitPlugin.Autoplace
 								{
 									uiDocument.ActiveView.SetCategoryHidden(category.Id, false);
 									var elementsOfCategory = new FilteredElementCollector(document);
-									elementsOfCategory.WherePasses(new ElementCategoryFilter(category.Id));
+									elementsOfCategory.WherePasses(new ElementCategoryFilter(category.Id)).WhereElementIsNotElementType();
 									ElementSet unitedElementsOfCategory = new ElementSet();
 
 									foreach (var item in elementsOfCategory)
