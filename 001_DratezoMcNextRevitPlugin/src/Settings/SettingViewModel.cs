@@ -54,7 +54,7 @@ namespace Dratezo.McNext.RevitPlugin.Settings
                                         {
                                             if (groups.Count > 0)
                                             {
-                                                if (args.NewStartingIndex < groups.Count)
+                                                if (args.NewStartingIndex >= 0 && args.NewStartingIndex < groups.Count)
                                                 {
                                                     Group = groups[args.NewStartingIndex];
                                                 }
