@@ -83,7 +83,7 @@ namespace Dratezo.McNext.RevitPlugin.ViewModels
                 // extraction command checks, then rethrows with the localized message.
                 try
                 {
-                    Model.DistanceOnCurve = double.Parse(value, CultureInfo.CurrentUICulture);
+                    Model.DistanceOnCurve = double.Parse(value, CultureInfo.CurrentCulture);
                     RemoveModelError("DistanceOnCurve");
                     OnPropertyChanged("DistanceOnCurve");
                 }
