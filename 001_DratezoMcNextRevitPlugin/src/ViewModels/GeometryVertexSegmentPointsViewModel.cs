@@ -80,7 +80,7 @@ namespace Dratezo.McNext.RevitPlugin.ViewModels
                 // under the key the extraction command checks, then rethrows.
                 try
                 {
-                    Model.DistanceOnCurve = double.Parse(value, CultureInfo.CurrentUICulture);
+                    Model.DistanceOnCurve = double.Parse(value, CultureInfo.CurrentCulture);
                     RemoveModelError("DistanceOnCurve");
                     OnPropertyChanged("DistanceOnCurve");
                 }
