@@ -93,6 +93,7 @@ namespace Dratezo.McNext.RevitPlugin.ViewModels
             }
             OnPropertyChanged("SelectedPoints");
             OnPropertyChanged("SelectedPointCount");
+            OnPropertyChanged("AllSelected");
         }
     }
 }
