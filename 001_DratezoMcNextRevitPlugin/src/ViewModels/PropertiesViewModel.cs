@@ -88,7 +88,7 @@ namespace Dratezo.McNext.RevitPlugin.ViewModels
 									// any other failed read.
 									throw new ArgumentNullException("Invalid parameter value");
 								}
-								else if (points.All(z => z.Number != value))
+								else if (points.All(z => ReferenceEquals(z, point) || z.Number != value))
 								{
 									point.Number = value;
 								}
@@ -329,6 +329,7 @@ namespace Dratezo.McNext.RevitPlugin.ViewModels
 			// storage type. Results are sorted by name. The query is deferred and runs again for
 			// each list built below.
 			var parameters = Model.Points
+				.Where(l => l.Host != null)
 				.SelectMany(l => l.Host.Parameters.Cast<Parameter>(), (l, p) => new { l, p })
 				.Where(c => c.p.HasValue && c.p.StorageType != StorageType.None)
 				.OrderBy(c => c.p.Definition.Name)
