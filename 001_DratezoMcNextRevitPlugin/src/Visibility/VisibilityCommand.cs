@@ -162,23 +162,26 @@ namespace Dratezo.McNext.RevitPlugin.Visibility
                                 deviationElements.Insert(d.Instance);
 
                             }
-                            if (deviationGroup.Selected)
+                            if (!deviationElements.IsEmpty)
                             {
-                                view.UnhideElements(
-                                    deviationElements.Cast<Element>().Select(x =>
-                                    {
-                                        return x.Id;
-                                    }).ToList<ElementId>());
-                            }
-                            else
-                            {
-                                view.HideElements(
-                                    deviationElements.Cast<Element>().Select(x =>
-                                    {
-                                        return x.Id;
-                                    }).ToList<ElementId>());
-                            }
+                                if (deviationGroup.Selected)
+                                {
+                                    view.UnhideElements(
+                                        deviationElements.Cast<Element>().Select(x =>
+                                        {
+                                            return x.Id;
+                                        }).ToList<ElementId>());
+                                }
+                                else
+                                {
+                                    view.HideElements(
+                                        deviationElements.Cast<Element>().Select(x =>
+                                        {
+                                            return x.Id;
+                                        }).ToList<ElementId>());
+                                }
 						
+                            }
                             var tagElements = new ElementSet();
 
                             // Deviation labels are found by the ids of the deviation instances in
