@@ -22,6 +22,10 @@ namespace Dratezo.Shared
             var allFilters =
                 (from point in document.GetPointFamilySymbols()
                  select new FamilyInstanceFilter(document, point.Id)).OfType<ElementFilter>().ToArray();
+            if (allFilters.Length == 0)
+            {
+                return Enumerable.Empty<FamilyInstance>();
+            }
 
             var elementsCollector = activeView == null
                 ? new FilteredElementCollector(document)
