@@ -253,7 +253,7 @@ namespace Dratezo.McStart.RevitPlugin.Settings
 
                                 if(upgraded == false)
                                 {
-                                    if(fromSchema.GUID == transactionFunctionNode.Value.Item1.GUID)
+                                    if(fromSchema.GUID == schema.GUID)
                                     {
                                         upgraded = true;
                                     }
