@@ -67,8 +67,8 @@ namespace Dratezo.Shared.Points
             {
                 points.Add( point );
 
-                // The ninth point in a leaf triggers the split.
-                if( points.Count > MaxItems )
+                // The ninth point in a leaf triggers the split, unless all points share one location.
+                if( points.Count > MaxItems && !AllSameLocation() )
                 {
                     Split();
                 }
@@ -176,12 +176,35 @@ namespace Dratezo.Shared.Points
             children[6] = new OcTreeNode( new OcBoundingBox( minX, xSplit, ySplit, maxY, zSplit, maxZ ) );
             children[7] = new OcTreeNode( new OcBoundingBox( xSplit, maxX, ySplit, maxY, zSplit, maxZ ) );
 
-            foreach( var p in points )
+            try
             {
-                Add( p );
+                foreach( var p in points )
+                {
+                    Add( p );
+                }
+            }
+            catch( ArgumentException )
+            {
+                // A point outside every child keeps this node a leaf holding all its points.
+                children = null;
+                return;
             }
 
             points.Clear();
+        }
+
+        private bool AllSameLocation()
+        {
+            var first = points[0].Location;
+            foreach( var p in points )
+            {
+                if( p.Location.X != first.X || p.Location.Y != first.Y || p.Location.Z != first.Z )
+                {
+                    return false;
+                }
+            }
+
+            return true;
         }
     }
 }
