@@ -135,7 +135,7 @@ namespace Dratezo.Shared.Points
 
                 Number = fields[0];
 
-                // Only X decides the culture, and Y and Z follow it. "1,5" with no dot is parsed
+                // Each of X, Y and Z decides its own culture. "1,5" with no dot is parsed
                 // in the current culture. With a dot present the invariant culture reads "1,234.5"
                 // as 1234.5, the comma being a group separator.
                 CultureInfo culture = CultureInfo.InvariantCulture;
@@ -145,8 +145,8 @@ namespace Dratezo.Shared.Points
                 }
 
                 var x = double.Parse(fields[1], culture);
-                var y = double.Parse(fields[2], culture);
-                var z = double.Parse(fields[3], culture);
+                var y = double.Parse(fields[2], fields[2].Contains(".") ? CultureInfo.InvariantCulture : CultureInfo.CurrentCulture);
+                var z = double.Parse(fields[3], fields[3].Contains(".") ? CultureInfo.InvariantCulture : CultureInfo.CurrentCulture);
 
                 if (fields.Length >= 5)
                 {
@@ -331,7 +331,7 @@ namespace Dratezo.Shared.Points
         public static string FormatPointString(string number, double x, double y, double z, string description)
         {
             // The invariant culture writes '.' decimals, which the tab-line parser reads back with
-            // the invariant culture. A whole value prints without a '.', so for that line the
+            // the invariant culture. A whole value prints without a '.', so for that value the
             // parser falls back to the current culture.
             CultureInfo culture = CultureInfo.InvariantCulture;
             return string.Format(culture, "{0}\t{1}\t{2}\t{3}\t{4}", number, x, y, z, description);
