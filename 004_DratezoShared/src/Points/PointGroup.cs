@@ -77,6 +77,11 @@ namespace Dratezo.Shared.Points
                 List<ElementFilter> filters = symbols.Select(symbol => new FamilyInstanceFilter(document, symbol.Id))
                     .Cast<ElementFilter>().ToList();
 
+                if (filters.Count == 0)
+                {
+                    return defaultGroups.ToList();
+                }
+
                 allFilterCollector.WherePasses(new LogicalOrFilter(filters));
 
                 var list = allFilterCollector.Cast<FamilyInstance>().GroupBy(element => element.Symbol.Name)
