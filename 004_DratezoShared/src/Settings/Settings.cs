@@ -176,8 +176,10 @@ namespace Dratezo.Shared.Settings
                                 application.WriteJournalComment(
                                     "loading point family " + fileName,
                                     true);
-                                document.LoadFamily(fileName, out pointFamily);
-                                if (pointFamily == null)
+                                Family annotationFamily;
+                                if (!document.LoadFamily(fileName, out annotationFamily) &&
+                                    !new FilteredElementCollector(document).OfClass(typeof(Family))
+                                        .Any(e => e.Name == Path.GetFileNameWithoutExtension(annotationName)))
                                 {
                                     throw new InvalidOperationException("Family not loaded correctly");
                                 }
