@@ -162,10 +162,10 @@ namespace Dratezo.McStart.RevitPlugin.Settings
                                 var func = currentAction.Value.Item2;
                                 if (!hasStarted)
                                 {
-                                    // This compares the schema with itself, so it starts at the
-                                    // first action and every action except the last registered one
+                                    // Actions start at the schema the found entity was read from,
+                                    // and every action from there on except the last registered one
                                     // runs.
-                                    if (from.GUID == currentAction.Value.Item1.GUID)
+                                    if (from.GUID == fromSchema.GUID)
                                     {
                                         hasStarted = true;
                                     }
