@@ -120,8 +120,10 @@ namespace Dratezo.Shared.Placement
                 {
                     // Thrown only when user starts loop, then cancels before selecting anything.
                 }
-
-                application.DocumentChanged -= ApplicationDocumentChanged;
+                finally
+                {
+                    application.DocumentChanged -= ApplicationDocumentChanged;
+                }
 
                 application.WriteJournalComment($"Starting numbering of {elementIds.Count} instances", true);
 
