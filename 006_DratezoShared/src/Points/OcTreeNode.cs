@@ -8,7 +8,7 @@ namespace Dratezo.Shared.Points
 {
     /// <summary>
     /// An octree node. A leaf holds up to 8 points, and the 9th point splits it into 8 equal child
-    /// boxes.
+    /// boxes, unless all of its points share one location.
     /// </summary>
     public class OcTreeNode : IEnumerable<Point>
     {
@@ -32,9 +32,9 @@ namespace Dratezo.Shared.Points
             {
                 this.points.Add(point);
 
-                // Points with identical locations never separate, so more than 8 of them make the
-                // split recurse without end.
-                if (this.points.Count > MaxItems)
+                // Points with identical locations never separate, so a leaf holding only such
+                // points is not split.
+                if (this.points.Count > MaxItems && this.HasDistinctLocations())
                 {
                     this.Split();
                 }
@@ -139,6 +139,20 @@ namespace Dratezo.Shared.Points
         IEnumerator IEnumerable.GetEnumerator()
         {
             return this.GetEnumerator();
+        }
+
+        private bool HasDistinctLocations()
+        {
+            var first = this.points[0].Location;
+            foreach (var item in this.points)
+            {
+                if (item.Location.X != first.X || item.Location.Y != first.Y || item.Location.Z != first.Z)
+                {
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         private void Split()
