@@ -106,17 +106,16 @@ namespace Dratezo.Shared.Points {
                 Number = split[0];
 
                 var cultureInfo = CultureInfo.InvariantCulture;
-                // Only the X field decides the culture. A "." in X selects invariant parsing for
-                // all three fields. Otherwise the current culture is used, so a value like "12,5"
-                // can parse where the culture uses a comma. Y and Z always use the culture picked
-                // from X.
+                // Each field decides its own culture. A "." in a field selects invariant parsing
+                // for that field. Otherwise the current culture is used, so a value like "12,5"
+                // can parse where the culture uses a comma.
                 if (!split[1].Contains(".")) {
                     cultureInfo = CultureInfo.CurrentCulture;
                 }
 
                 var x = double.Parse(split[1], cultureInfo);
-                var y = double.Parse(split[2], cultureInfo);
-                var z = double.Parse(split[3], cultureInfo);
+                var y = double.Parse(split[2], split[2].Contains(".") ? CultureInfo.InvariantCulture : CultureInfo.CurrentCulture);
+                var z = double.Parse(split[3], split[3].Contains(".") ? CultureInfo.InvariantCulture : CultureInfo.CurrentCulture);
 
                 if (split.Length >= 5) {
                     Description = split[4];
