@@ -42,6 +42,10 @@ namespace Dratezo.Shared.Points
                 // When a view is given, only elements visible in that view are collected.
                 var collector = activeView == null ? new FilteredElementCollector(document) : new FilteredElementCollector(document, activeView.Id);
                 var allSymbols = Symbol.GetAllFromDocument(document);
+                if (!allSymbols.Any())
+                {
+                    return defaultGroups.ToList();
+                }
 
                 // get the matrix transformation to get the points
                 var transformation = revitApplication.GetTransformationMatrix(document);
