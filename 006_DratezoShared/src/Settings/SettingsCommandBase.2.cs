@@ -141,11 +141,13 @@ namespace Dratezo.Shared.Settings
                 {
                     fileName = Path.Combine(Path.Combine(codeBaseLocation, @"Tags\2019\"), annotationFileName);
                     application.WriteJournalComment($"loading point family {fileName}", true);
-                    // Reuses the pointFamily out parameter, so after this loop the caller's ref
-                    // receives the last tag family loaded, not the point family.
-                    document.LoadFamily(fileName, out pointFamily);
+                    // Uses a separate variable so the caller's ref keeps the point family.
+                    Family annotationFamily;
+                    document.LoadFamily(fileName, out annotationFamily);
 
-                    if (pointFamily == null)
+                    if (annotationFamily == null &&
+                        !new FilteredElementCollector(document).OfClass(typeof(Family))
+                            .Any(e => e.Name == Path.GetFileNameWithoutExtension(annotationFileName)))
                     {
                         throw new InvalidOperationException("Family not loaded correctly");
                     }
