@@ -109,8 +109,8 @@ namespace Dratezo.Shared.Settings
                 {
                     fileName = Path.Combine(Path.Combine(directory, "Tags\\2024\\"), name);
                     application.WriteJournalComment($"loading point family {fileName}", true);
-                    document.LoadFamily(fileName, out pointFamily);
-                    if (pointFamily is null)
+                    document.LoadFamily(fileName, out Family tagFamily);
+                    if (tagFamily is null && !new FilteredElementCollector(document).OfClass(typeof(Family)).Any(f => f.Name == Path.GetFileNameWithoutExtension(name)))
                     {
                         throw new System.InvalidOperationException("Family not loaded correctly");
                     }
