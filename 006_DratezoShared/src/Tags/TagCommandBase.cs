@@ -171,9 +171,12 @@ namespace Dratezo.Shared.Tags
             // Delete old tags if applicable
             if (deleteTags)
             {
-                // oldtags holds host element ids, so these deletions act on the hosts of the
-                // view's tags.
-                foreach (var id in oldtags)
+                // oldtags holds host element ids, so the view's tags on those hosts are looked up
+                // and deleted.
+                var tagIds = new FilteredElementCollector(document, document.ActiveView.Id)
+                    .OfClass(typeof(IndependentTag)).Cast<IndependentTag>()
+                    .Where(t => oldtags.Contains(t.TaggedLocalElementId)).Select(t => t.Id).ToList();
+                foreach (var id in tagIds)
                 {
                     document.Delete(id);
                 }
