@@ -276,8 +276,8 @@ public class AutoGeometryViewModel : WizardViewModelBase<AutoGeometryModel>
       previewPoint.X += x;
       previewPoint.Y += y;
 
-      // Any type other than Add replaces Z with the shift value instead of offsetting it.
-      if (PointModifiersModel.ShiftZType == ShiftZType.Add)
+      // With the Z shift enabled, any type other than Add replaces Z with the shift value instead of offsetting it.
+      if (PointModifiersModel.ShiftZType == ShiftZType.Add || !PointModifiersModel.EnableShiftZ)
       {
         previewPoint.Z += z;
       }
