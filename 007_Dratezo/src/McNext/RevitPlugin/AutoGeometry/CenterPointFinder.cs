@@ -93,6 +93,7 @@ public class CenterPointFinder : IPointFinder
     }
 
     private void FromGeometryElement(GeometryElement geometryElement, HashSet<Vec3d> pointSet, StringBuilder sb)  {
+        if (geometryElement is null) return;
         sb.AppendLine("Processing geometry element: " + geometryElement.Id);
         
         foreach (var item in geometryElement)  {
@@ -197,8 +198,8 @@ public class CenterPointFinder : IPointFinder
                               .Select(x => x.Z)
                               .ToList();
 
-                if (!zPoints.All(x => Math.Abs(x - highestPoint) < 0.0001) &&
-                    !zPoints.All(x => Math.Abs(x - lowestPoint) < 0.0001))
+                if (!(_config.IncludeTopFace && zPoints.All(x => Math.Abs(x - highestPoint) < 0.0001)) &&
+                    !(_config.IncludeBottomFace && zPoints.All(x => Math.Abs(x - lowestPoint) < 0.0001)))
                 {
                     continue;
                 }
