@@ -67,11 +67,13 @@ public class LineSegmentCreator
     {
         // Normalized evaluation at 0 and 1 needs a bound curve; unbound curves add no points.
         if (!curve.IsBound) return;
-        // If the line is vertical, and we don't want to segment vertical lines, we skip
+        // If the line is vertical, and we don't want to segment vertical lines, we add only its endpoints
         if (!_config.SegmentVerticalLines)
         {
             if (curve is Line line && IsVerticalLine(line.Direction))
             {
+                pointSet.Add(Vec3d.FromXyz(curve.Evaluate(0, true)));
+                pointSet.Add(Vec3d.FromXyz(curve.Evaluate(1, true)));
                 return;
             }
         }
