@@ -86,6 +86,8 @@ public class AutoplaceMarkerModel : WizardModelBase, IStartPage, IMarkerGroup, I
                     continue;
             }
             BoundingBoxXYZ nub     = element.get_BoundingBox(null);
+            if (nub is null)
+                continue;
             XYZ?           minimum = nub.Min;
             XYZ?           maximum = nub.Max;
             if (minimum.X < minimumX)
