@@ -91,6 +91,13 @@ public class PlaceOnGridCommand : WizardCommandBase, IExternalCommand, IExternal
 					var compResult = grid1.Curve.Intersect(grid2.Curve, out var intersectionResults);
 					if (compResult == SetComparisonResult.Overlap)
 					{
+						if (intersectionResults.Size > 1)
+						{
+							// More than one crossing would give the same grid-name label twice
+							useGridNames = false;
+							break;
+						}
+
 						// int.TryParse also accepts a leading sign and surrounding whitespace, so
 						// "-2" counts as numeric.
 						var number1IsNumeric = int.TryParse(grid1.Name, out _);
