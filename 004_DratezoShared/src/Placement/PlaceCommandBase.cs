@@ -106,10 +106,12 @@ namespace Dratezo.Shared.Placement
                     uiDocument.PromptForFamilyInstancePlacement(defaultPoint);
                 }
                 catch(Autodesk.Revit.Exceptions.OperationCanceledException) { }
-
-                // Unsubscribe before numbering so changes made by the numbering transaction are
-                // not collected.
-                application.DocumentChanged -= ApplicationDocumentChanged;
+                finally
+                {
+                    // Unsubscribe before numbering so changes made by the numbering transaction
+                    // are not collected.
+                    application.DocumentChanged -= ApplicationDocumentChanged;
+                }
                 application.WriteJournalComment($"Starting numbering of {elementIds.Count} instances", true);
 
                 // Sets the numbering value to the instance AFTER the family instance was placed.
