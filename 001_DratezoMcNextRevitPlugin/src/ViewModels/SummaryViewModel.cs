@@ -91,7 +91,9 @@ namespace Dratezo.McNext.RevitPlugin.ViewModels
                 if (!this.enableShiftZ)
                 {
                     this.Model.ShiftZ = 0;
+                    this.Model.ShiftZFixed = false;
                     this.OnPropertyChanged("ShiftZ");
+                    this.OnPropertyChanged("ShiftZType");
                 }
             }
         }
