@@ -171,14 +171,14 @@ namespace Dratezo.McNext.RevitPlugin.Mep.Wizard
             {
                 item.X += shiftX;
                 item.Y += shiftY;
-                if (model.PointModifiersModel.ShiftZType == ZShiftType.Relative)
+                if (model.PointModifiersModel.ShiftZType == ZShiftType.Relative || !model.PointModifiersModel.EnableShiftZ)
                 {
                     item.Z += shiftZ;
                 }
                 else
                 {
-                    // In any Z mode other than Relative, every point's Z is replaced by the shift value
-                    // itself.
+                    // With the Z shift enabled, in any Z mode other than Relative, every point's Z is
+                    // replaced by the shift value itself.
                     item.Z = shiftZ;
                 }
             }

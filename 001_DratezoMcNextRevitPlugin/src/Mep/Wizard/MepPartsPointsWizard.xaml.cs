@@ -194,10 +194,9 @@ public partial class MepPartsPointsWizard
             previewPoint.X += shiftX;
             previewPoint.Y += shiftY;
 
-            // With any other Z shift type, every Z is set to the shift value. That value is zero
-            // when Z shift is disabled.
+            // With the Z shift enabled, any other Z shift type sets every Z to the shift value.
             if (model.PointModifiersModel.ShiftZType ==
-                ZShiftType.Relative)
+                ZShiftType.Relative || !model.PointModifiersModel.EnableShiftZ)
             {
                 previewPoint.Z += shiftZ;
             }
