@@ -107,6 +107,8 @@ namespace Dratezo.McNext.RevitPlugin.Autoplace
         // The bounds come from the top-level element only; nested markers are assumed to lie
         // inside its box.
         var bb = selectedElement.get_BoundingBox(null);
+        if (bb == null)
+          continue;
         var min = bb.Min;
         var max = bb.Max;
 
