@@ -82,9 +82,9 @@ namespace Dratezo.McNext.RevitPlugin.Grid
 				System.Collections.Generic.IEnumerable<Grid[]> gridCombinations = filteredElementCollector.Cast<Grid>().ToList<Grid>().Combinations(2);
 
 				bool useGridNumbering = true;
-				// Grid numbering holds only if every crossing pair has one numeric and one
-				// lettered name, like "3" and "B". The first pair that fails this, for example "3"
-				// and "4", switches to sequential numbers.
+				// Grid numbering holds only if every crossing pair crosses once and has one numeric
+				// and one lettered name, like "3" and "B". The first pair that fails this, for
+				// example "3" and "4", switches to sequential numbers.
 				foreach (Grid[] gridCombination in gridCombinations)
 				{
 					Grid item = gridCombination[0];
@@ -94,6 +94,11 @@ namespace Dratezo.McNext.RevitPlugin.Grid
 					// never affect numbering.
 					if (item.Curve.Intersect(item2.Curve, out intersectionResultArray) == SetComparisonResult.Overlap)
 					{
+						if (intersectionResultArray.Size > 1)
+						{
+							useGridNumbering = false;
+							break;
+						}
 						int num2;
 						if (int.TryParse(item.Name, out num2))
 						{
@@ -134,9 +139,8 @@ namespace Dratezo.McNext.RevitPlugin.Grid
 							// elevation.
 							point.Location = new XYZ(intersectionResult.XYZPoint.X, intersectionResult.XYZPoint.Y, projectElevation);
 							point.Description = string.Format(Resources.GridIntersectionPointDescription, item3.Name, item4.Name);
-							// Add throws on a repeated number, for example two grids crossing
-							// twice under grid numbering. The outer catch then reports it and no
-							// wizard opens.
+							// Add throws on a repeated number. The outer catch then reports it and
+							// no wizard opens.
 							pointGroup.Points.Add(point.Number, point);
 						}
 					}
