@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Autodesk.Revit.DB;
 using Dratezo.McNext.RevitPlugin.Models;
+using Dratezo.McNext.RevitPlugin.Properties;
 using Dratezo.McNext.RevitPlugin.ViewModels;
 using Dratezo.Shared.Points;
+using Point = Dratezo.Shared.Points.Point;
 using Xunit;
 
 namespace McNext.Tests
@@ -112,6 +115,38 @@ namespace McNext.Tests
             };
 
             Assert.Equal(allowNext, viewModel.AllowNext);
+        }
+
+        [Fact]
+        public void A_number_from_the_host_may_equal_the_points_own_and_a_point_without_host_is_skipped()
+        {
+            var host = new FamilyInstance(new FamilySymbol(new Family { Name = "Column" }), XYZ.Zero);
+            host.AddParameter(new Parameter("Mark", "7"));
+            var model = new WizardModel(null, new PointGroup[0])
+            {
+                Points = new List<Point> { WizardModel.NewPoint("7", 0, 0, 0), WizardModel.NewPoint("8", 0, 0, 0) }
+            };
+            model.Points[0].Host = host;
+            var viewModel = new PropertiesViewModel(model) { NumberUseProperty = true, NumberProperty = "Mark", SkipInvalid = true };
+
+            Assert.Equal(new[] { "Mark" }, viewModel.NumberProperties);
+
+            viewModel.AssignPropertiesCommand.Execute(null);
+
+            Assert.Equal(new[] { "7" }, model.Points.Select(x => x.Number));
+        }
+
+        [Fact]
+        public void Turning_the_z_shift_off_after_choosing_fixed_heights_keeps_the_heights()
+        {
+            var model = new WizardModel(null, new PointGroup[0]) { Points = new List<Point>() };
+            var viewModel = new SummaryViewModel(model, null, false, 3, 3) { EnableShiftZ = true, ShiftZType = Resources.ZShiftFixed, ShiftZ = "2" };
+
+            viewModel.EnableShiftZ = false;
+
+            Assert.False(model.ShiftZFixed);
+            Assert.Equal(0, model.ShiftZ);
+            Assert.Equal(Resources.ZShiftRelative, viewModel.ShiftZType);
         }
     }
 }

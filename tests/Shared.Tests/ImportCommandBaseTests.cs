@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Dratezo.Shared;
@@ -45,6 +47,25 @@ namespace Shared.Tests
 
             Assert.Equal("Größe", group.Name);
             Assert.Equal("Überfahrt", group.Points["P1"].Description);
+        }
+
+        [Fact]
+        public void ReadFileToPoints_reads_each_coordinate_in_its_own_culture()
+        {
+            File.WriteAllText(_file, "[G]\n1\t100\t12.5\t3,25\n");
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            Point point;
+            try
+            {
+                point = Read(UnitKind.Meters).Single().Points["1"];
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            Assert.Equal(new[] { 100.0, 12.5, 3.25 }, new[] { point.X, point.Y, point.Z });
         }
 
         [Theory]
