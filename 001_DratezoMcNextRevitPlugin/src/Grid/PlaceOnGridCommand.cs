@@ -46,11 +46,11 @@ namespace Dratezo.McNext.RevitPlugin.Grid
 			// level.
 			double projectElevation = 0d;
 			RevitApplication externalApplication = null;
-			UIApplication application = commandData.Application;
-			Application wrpApplication = application.Application;
+			UIApplication uiApplication = commandData.Application;
+			Application application = uiApplication.Application;
 			try
 			{
-                externalApplication = CommandBase.GetExternalApplication<RevitApplication>(application);
+                externalApplication = CommandBase.GetExternalApplication<RevitApplication>(uiApplication);
                 document = commandData.Application.ActiveUIDocument.Document;
                 settingModel = new SettingModel(document, externalApplication);
 				drawingUnits = (UnitKind) settingModel.UnitType;
@@ -65,7 +65,7 @@ namespace Dratezo.McNext.RevitPlugin.Grid
 			{
 				string supplier = externalApplication != null ? externalApplication.Supplier : string.Empty;
 				string productName = externalApplication != null ? externalApplication.ProductName : string.Empty;
-				return ErrorHandler.HandleException(wrpApplication, e, SharedResources.ConfigFileError, string.Format(SharedResources.ConfigFileErrorMessage, supplier, productName));
+				return ErrorHandler.HandleException(application, e, SharedResources.ConfigFileError, string.Format(SharedResources.ConfigFileErrorMessage, supplier, productName));
 			}
 
 			try
@@ -87,27 +87,27 @@ namespace Dratezo.McNext.RevitPlugin.Grid
 				// example "3" and "4", switches to sequential numbers.
 				foreach (Grid[] gridCombination in gridCombinations)
 				{
-					Grid item = gridCombination[0];
-					Grid item2 = gridCombination[1];
+					Grid grid1 = gridCombination[0];
+					Grid grid2 = gridCombination[1];
 					IntersectionResultArray intersectionResultArray;
 					// Only pairs whose curves actually cross are considered, so parallel grids
 					// never affect numbering.
-					if (item.Curve.Intersect(item2.Curve, out intersectionResultArray) == SetComparisonResult.Overlap)
+					if (grid1.Curve.Intersect(grid2.Curve, out intersectionResultArray) == SetComparisonResult.Overlap)
 					{
 						if (intersectionResultArray.Size > 1)
 						{
 							useGridNumbering = false;
 							break;
 						}
-						int num2;
-						if (int.TryParse(item.Name, out num2))
+						int number;
+						if (int.TryParse(grid1.Name, out number))
 						{
-							if (!int.TryParse(item2.Name, out num2) && Regex.IsMatch(item2.Name, RegexPrefix.ToString()))
+							if (!int.TryParse(grid2.Name, out number) && Regex.IsMatch(grid2.Name, RegexPrefix.ToString()))
 							{
 								continue;
 							}
 						}
-						else if (int.TryParse(item2.Name, out num2) && !int.TryParse(item.Name, out num2) && Regex.IsMatch(item.Name, RegexPrefix.ToString()))
+						else if (int.TryParse(grid2.Name, out number) && !int.TryParse(grid1.Name, out number) && Regex.IsMatch(grid1.Name, RegexPrefix.ToString()))
 						{
 							continue;
 						}
@@ -117,19 +117,19 @@ namespace Dratezo.McNext.RevitPlugin.Grid
 				}
 				foreach (Grid[] gridCombination in gridCombinations)
 				{
-					Grid item3 = gridCombination[0];
-					Grid item4 = gridCombination[1];
-					IntersectionResultArray intersectionResultArray2;
-					if (item3.Curve.Intersect(item4.Curve, out intersectionResultArray2) == SetComparisonResult.Overlap)
+					Grid grid1 = gridCombination[0];
+					Grid grid2 = gridCombination[1];
+					IntersectionResultArray intersectionResultArray;
+					if (grid1.Curve.Intersect(grid2.Curve, out intersectionResultArray) == SetComparisonResult.Overlap)
 					{
-						foreach (IntersectionResult intersectionResult in intersectionResultArray2)
+						foreach (IntersectionResult intersectionResult in intersectionResultArray)
 						{							
 							Point point = new Point((UnitKind) settingModel.UnitType, transformationMatrix);							
 							if (useGridNumbering)
 							{
 								// The first grid's name followed by the second's, so "3" and "B"
 								// give "3B" or "B3" depending on pair order.
-								point.Number = string.Format("{0}{1}", item3.Name, item4.Name);
+								point.Number = string.Format("{0}{1}", grid1.Name, grid2.Name);
 							}
 							else
 							{
@@ -138,23 +138,23 @@ namespace Dratezo.McNext.RevitPlugin.Grid
 							// X and Y come from the intersection, and Z is replaced by the level
 							// elevation.
 							point.Location = new XYZ(intersectionResult.XYZPoint.X, intersectionResult.XYZPoint.Y, projectElevation);
-							point.Description = string.Format(Resources.GridIntersectionPointDescription, item3.Name, item4.Name);
+							point.Description = string.Format(Resources.GridIntersectionPointDescription, grid1.Name, grid2.Name);
 							// Add throws on a repeated number. The outer catch then reports it and
 							// no wizard opens.
 							pointGroup.Points.Add(point.Number, point);
 						}
 					}
 				}
-				PlaceOnGridViewModel wrpViewModel = new PlaceOnGridViewModel(document, settingModel, externalApplication, pointGroup, iniFile, useGridNumbering);
-				var wrpModel = wrpViewModel.Model;
-				PlaceOnGridWizardWindow wrpWizardWindow = new PlaceOnGridWizardWindow(wrpViewModel);
+				PlaceOnGridViewModel viewModel = new PlaceOnGridViewModel(document, settingModel, externalApplication, pointGroup, iniFile, useGridNumbering);
+				var model = viewModel.Model;
+				PlaceOnGridWizardWindow wizardWindow = new PlaceOnGridWizardWindow(viewModel);
 
 				void handler(object sender, CancelEventArgs e)
 				{
-					wrpWizardWindow.Close();
+					wizardWindow.Close();
 					// Nothing to write when the wizard is cancelled or no points remain, so no
 					// transaction is opened.
-					if (e.Cancel || !wrpModel.Points.Any())
+					if (e.Cancel || !model.Points.Any())
 					{
 						return;
 					}
@@ -163,26 +163,26 @@ namespace Dratezo.McNext.RevitPlugin.Grid
 						try
 						{							
 							transaction.Start();							
-							WritePointsToDocument(externalApplication, document, wrpApplication, settingModel, drawingUnits, wrpModel, iniFile);
+							WritePointsToDocument(externalApplication, document, application, settingModel, drawingUnits, model, iniFile);
 							transaction.Commit();
 						}
-						catch (Exception e2)
+						catch (Exception ex)
 						{
 							transaction.RollBack();
-							ErrorHandler.HandleException(wrpApplication, e2, Resources.PlaceOnGridFailedErrorTitle, string.Format(Resources.PlaceOnGridFailedErrorMessage, e2.Message, externalApplication.Supplier));
+							ErrorHandler.HandleException(application, ex, Resources.PlaceOnGridFailedErrorTitle, string.Format(Resources.PlaceOnGridFailedErrorMessage, ex.Message, externalApplication.Supplier));
 						}
 					}
 				}
 
 
-				wrpViewModel.RequestClose += handler;	
-				wrpWizardWindow.ShowDialog();
+				viewModel.RequestClose += handler;	
+				wizardWindow.ShowDialog();
 			}
 			catch (Exception e)
 			{
 				// externalApplication is set here, since the first try returns on any failure. The
 				// command still reports Succeeded after showing the error.
-				ErrorHandler.HandleException(wrpApplication, e, Resources.PlaceOnGridFailedErrorTitle, string.Format(Resources.PlaceOnGridFailedErrorMessage, e.Message, externalApplication.Supplier));
+				ErrorHandler.HandleException(application, e, Resources.PlaceOnGridFailedErrorTitle, string.Format(Resources.PlaceOnGridFailedErrorMessage, e.Message, externalApplication.Supplier));
 			}
 			return Result.Succeeded;
 		}
@@ -205,10 +205,10 @@ namespace Dratezo.McNext.RevitPlugin.Grid
                 {
                     return AddToCache(false);
                 }
-				var wrpApplication = CommandBase.GetExternalApplication<RevitApplication>(applicationData);
-				var symbols = wrpApplication.BuiltInSymbols;
-				var wrpDocument = applicationData.ActiveUIDocument.Document;
-                if (wrpApplication.Upgrader.NeedsUpgrade(wrpDocument))
+				var revitApplication = CommandBase.GetExternalApplication<RevitApplication>(applicationData);
+				var symbols = revitApplication.BuiltInSymbols;
+				var document = applicationData.ActiveUIDocument.Document;
+                if (revitApplication.Upgrader.NeedsUpgrade(document))
                 {
                     return AddToCache(false);
                 }
@@ -216,11 +216,11 @@ namespace Dratezo.McNext.RevitPlugin.Grid
 				{
                     return AddToCache(false);
                 }
-				if (symbols.Any<Symbol>((Symbol familySymbol) => !familySymbol.ExistsInDocument(wrpDocument)))
+				if (symbols.Any<Symbol>((Symbol familySymbol) => !familySymbol.ExistsInDocument(document)))
 				{
                     return AddToCache(false);
                 }
-				FilteredElementCollector filteredElementCollector = new FilteredElementCollector(wrpDocument);
+				FilteredElementCollector filteredElementCollector = new FilteredElementCollector(document);
 				filteredElementCollector.WherePasses(new ElementClassFilter(typeof(Grid)));
                 return AddToCache(filteredElementCollector.Any<Element>());
             }

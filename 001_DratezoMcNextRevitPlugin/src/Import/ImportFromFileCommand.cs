@@ -34,12 +34,12 @@ namespace Dratezo.McNext.RevitPlugin.Import
 		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
 		{
 			RevitApplication externalApplication = null;
-			UIApplication application = commandData.Application;
-			Application wrpApplication = application.Application;
+			UIApplication uiApplication = commandData.Application;
+			Application application = uiApplication.Application;
 			try
 			{
 				Document document = commandData.Application.ActiveUIDocument.Document;								
-				externalApplication = CommandBase.GetExternalApplication<RevitApplication>(application);				
+				externalApplication = CommandBase.GetExternalApplication<RevitApplication>(uiApplication);				
 				SettingModel settingModel= new SettingModel(document, externalApplication);				
 				System.Collections.Generic.IEnumerable<PointGroup> pointGroups = PointGroup.FromDocument(document, settingModel.UnitType, externalApplication, settingModel.Groups);
 
@@ -48,7 +48,7 @@ namespace Dratezo.McNext.RevitPlugin.Import
 			catch (Exception e)
 			{
 				string supplier = externalApplication != null ? externalApplication.Supplier : string.Empty;
-				return ErrorHandler.HandleException(wrpApplication, e, SharedResources.ImportPointsFailedErrorTitle, string.Format(SharedResources.ImportPointsFailedErrorMessage,e.Message, supplier));
+				return ErrorHandler.HandleException(application, e, SharedResources.ImportPointsFailedErrorTitle, string.Format(SharedResources.ImportPointsFailedErrorMessage,e.Message, supplier));
 			}
 		}
 
@@ -92,28 +92,28 @@ namespace Dratezo.McNext.RevitPlugin.Import
         {
 			SettingModel settings = (SettingModel) settingModel;
 
-			Application wrpApplication = document.Application;
-			McIniFileBase wrpIniFile = revitApplication.IniFile;
+			Application application = document.Application;
+			McIniFileBase iniFile = revitApplication.IniFile;
 			string importFileName;
 
 			Transform transformationMatrix = revitApplication.GetTransformationMatrix(document);
 			try { importFileName = ImportFileName(revitApplication.Product, revitApplication.IniFile); }
-			catch (Exception e) { return ErrorHandler.HandleException(wrpApplication, e, SharedResources.ConfigFileError, string.Format(SharedResources.ConfigFileErrorMessage, revitApplication.Supplier, revitApplication.ProductName)); }
+			catch (Exception e) { return ErrorHandler.HandleException(application, e, SharedResources.ConfigFileError, string.Format(SharedResources.ConfigFileErrorMessage, revitApplication.Supplier, revitApplication.ProductName)); }
 
 			System.Collections.Generic.IEnumerable<PointGroup> result;
 
-			try { result = this.ReadFileToPoints(importFileName, wrpApplication, settings, transformationMatrix);}
-			catch (Exception e) { return ErrorHandler.HandleException(wrpApplication, e, SharedResources.ImportPointsFailedErrorTitle, string.Format(SharedResources.ImportPointsFailedErrorMessage, e.Message, revitApplication.Supplier)); }
+			try { result = this.ReadFileToPoints(importFileName, application, settings, transformationMatrix);}
+			catch (Exception e) { return ErrorHandler.HandleException(application, e, SharedResources.ImportPointsFailedErrorTitle, string.Format(SharedResources.ImportPointsFailedErrorMessage, e.Message, revitApplication.Supplier)); }
 			
 			foreach (PointGroup pointGroup in result)
 			{
-				ImportFromFileViewModel wrpViewModel = new ImportFromFileViewModel(document, settings, revitApplication as RevitApplication, pointGroup, wrpIniFile as McNextIniFile);
-				ImportFromFileModel model = wrpViewModel.Model;
-				ImportFromFileWizardWindow window = new ImportFromFileWizardWindow(wrpViewModel);
+				ImportFromFileViewModel viewModel = new ImportFromFileViewModel(document, settings, revitApplication as RevitApplication, pointGroup, iniFile as McNextIniFile);
+				ImportFromFileModel model = viewModel.Model;
+				ImportFromFileWizardWindow window = new ImportFromFileWizardWindow(viewModel);
 
 				// The window closes before anything is written, so a cancelled request only closes
 				// it.
-				void wrpHandler(object sender, CancelEventArgs e)
+				void handler(object sender, CancelEventArgs e)
 				{
 					window.Close();
 					if (e.Cancel) return;
@@ -124,11 +124,11 @@ namespace Dratezo.McNext.RevitPlugin.Import
 							 System.Collections.Generic.List<Point> elements = new System.Collections.Generic.List<Point>();
 
 							transaction.Start();
-							FamilySymbol wrpFamilySymbol = model.Symbol.GetFromDocument(document);
+							FamilySymbol familySymbol = model.Symbol.GetFromDocument(document);
 							// A group already in the document with the chosen name is reused, so
 							// its existing numbers are updated rather than duplicated.
 							// SingleOrDefault throws if two groups share the name.
-							PointGroup wrpPointGroup = (from x in pointGroups
+							PointGroup targetGroup = (from x in pointGroups
 														where x.Name == model.GroupName
 														select x).SingleOrDefault<PointGroup>() ?? new PointGroup(model.GroupName, model.StartNumber);
 							foreach (Point point in model.Points)
@@ -141,9 +141,9 @@ namespace Dratezo.McNext.RevitPlugin.Import
 								{
 									point.Number = string.Format("{0}{1}", model.Prefix, point.SortableContiguousInteger + model.ShiftNumber);
 								}
-								if (!wrpPointGroup.Points.ContainsKey(point.Number))
+								if (!targetGroup.Points.ContainsKey(point.Number))
 								{
-									wrpApplication.WriteJournalComment(string.Format("Adding point {0} X:{1} Y:{2} Z:{3}", point.Number, point.X, point.Y, point.Z), true);
+									application.WriteJournalComment(string.Format("Adding point {0} X:{1} Y:{2} Z:{3}", point.Number, point.X, point.Y, point.Z), true);
 									point.Corner = model.Position;
 									point.GroupName = model.GroupName;
 									point.Rotation = model.Rotation;
@@ -154,50 +154,50 @@ namespace Dratezo.McNext.RevitPlugin.Import
 									// 5 and Z 12 give 5, not 17.
 									point.Z = model.ShiftZFixed ? model.ShiftZ : point.Z + model.ShiftZ;
 
-									point.AddToDocument(document, wrpFamilySymbol, model.Annotation, revitApplication, wrpIniFile.CoordinateOrder, wrpIniFile.FormatCoordinates, wrpIniFile.FormatHeights);
+									point.AddToDocument(document, familySymbol, model.Annotation, revitApplication, iniFile.CoordinateOrder, iniFile.FormatCoordinates, iniFile.FormatHeights);
 									if (model.Rotation != 0)
 									{
-										point.Rotate(wrpApplication, model.Rotation);
+										point.Rotate(application, model.Rotation);
 									}
 									elements.Add(point);
 								}
 								else
 								{
-									wrpApplication.WriteJournalComment(string.Format("Updating point {0} X:{1} Y:{2} Z:{3}", point.Number, point.X, point.Y, point.Z), true);
+									application.WriteJournalComment(string.Format("Updating point {0} X:{1} Y:{2} Z:{3}", point.Number, point.X, point.Y, point.Z), true);
 									// An existing point keeps its element. Its fields are
 									// overwritten from the file point plus the same shifts as a
 									// new point.
-									Point wrpPoint = wrpPointGroup.Points[point.Number];
-									wrpPoint.Description = point.Description;
-									wrpPoint.Number = point.Number;
-									wrpPoint.Corner = model.Position;
-									wrpPoint.GroupName = model.GroupName;
-									wrpPoint.Rotation = model.Rotation;
-									wrpPoint.PointSize = model.PointSize;
-									wrpPoint.X = point.X + model.ShiftX;
-									wrpPoint.Y = point.Y + model.ShiftY;
-									wrpPoint.Z = model.ShiftZFixed ? model.ShiftZ : point.Z + model.ShiftZ;
-									wrpPoint.Update(model.Annotation, wrpIniFile.CoordinateOrder, wrpIniFile.FormatCoordinates, wrpIniFile.FormatHeights);
+									Point existing = targetGroup.Points[point.Number];
+									existing.Description = point.Description;
+									existing.Number = point.Number;
+									existing.Corner = model.Position;
+									existing.GroupName = model.GroupName;
+									existing.Rotation = model.Rotation;
+									existing.PointSize = model.PointSize;
+									existing.X = point.X + model.ShiftX;
+									existing.Y = point.Y + model.ShiftY;
+									existing.Z = model.ShiftZFixed ? model.ShiftZ : point.Z + model.ShiftZ;
+									existing.Update(model.Annotation, iniFile.CoordinateOrder, iniFile.FormatCoordinates, iniFile.FormatHeights);
 									if (model.Rotation != 0)
 									{
-										wrpPoint.Rotate(wrpApplication, model.Rotation);
+										existing.Rotate(application, model.Rotation);
 									}
-									elements.Add(wrpPoint);
+									elements.Add(existing);
 								}
 							}
 							// Next free number: the highest sortable integer plus one. The numbers
 							// were already shifted above, so max 42 with shift 100 is 142 and gives
 							// 143. An empty point list makes Max throw, which rolls the transaction
 							// back.
-							int wrpStart = model.Points.Max<Point>((Point x) => x.SortableContiguousInteger) + 1;
+							int start = model.Points.Max<Point>((Point x) => x.SortableContiguousInteger) + 1;
 							if (!settings.Groups.Any<PointGroup>((PointGroup x) => x.Name == model.GroupName))
 							{
-								settings.Groups.Add(new PointGroup(model.GroupName, wrpStart));
+								settings.Groups.Add(new PointGroup(model.GroupName, start));
 							}
 							PointGroup group = settings.Groups.Single<PointGroup>((PointGroup x) => x.Name == model.GroupName);
 							// StartId is never lowered, so importing smaller numbers later does
 							// not reuse numbers already given out.
-							group.StartId = Math.Max(group.StartId, wrpStart);
+							group.StartId = Math.Max(group.StartId, start);
 							// If the selected group is not in the list, the import's target group
 							// becomes the selection.
 							if (!settings.Groups.Any<PointGroup>((PointGroup x) => x.Name == settingModel.Group.Name))
@@ -211,10 +211,10 @@ namespace Dratezo.McNext.RevitPlugin.Import
 							return;
 
 						}
-						catch (Exception e2)
+						catch (Exception ex)
 						{							
 							transaction.RollBack();
-							ErrorHandler.HandleException(wrpApplication, e2, SharedResources.ImportPointsFailedErrorTitle, string.Format(SharedResources.ImportPointsFailedErrorMessage, e2.Message, revitApplication.Supplier));
+							ErrorHandler.HandleException(application, ex, SharedResources.ImportPointsFailedErrorTitle, string.Format(SharedResources.ImportPointsFailedErrorMessage, ex.Message, revitApplication.Supplier));
 						}
 					}
 
@@ -222,7 +222,7 @@ namespace Dratezo.McNext.RevitPlugin.Import
 
 				// ShowDialog blocks, so the loop moves to the next group only after this wizard
 				// has closed and written its points.
-				wrpViewModel.RequestClose += wrpHandler;
+				viewModel.RequestClose += handler;
 				window.ShowDialog();
 			}
             return Result.Succeeded;
