@@ -28,7 +28,7 @@ using Dratezo.McNext.RevitPlugin.Properties;
 using Dratezo.McNext.RevitPlugin.Deviations;
 using Dratezo.McNext.RevitPlugin.Export;
 using Dratezo.Shared.Import;
-using Properties_Resources = Dratezo.Shared.Properties.Resources;
+using SharedResources = Dratezo.Shared.Properties.Resources;
 using Dratezo.McStart.RevitPlugin.Settings;
 
 namespace Dratezo.McNext.RevitPlugin
@@ -147,8 +147,8 @@ namespace Dratezo.McNext.RevitPlugin
             catch (System.IO.FileNotFoundException e)
             {
                 return ErrorHandler.HandleException(application.ControlledApplication, e,
-                    Properties_Resources.ConfigFileError,
-                    string.Format(Properties_Resources.ConfigFileErrorMessage, ProductName, Supplier));
+                    SharedResources.ConfigFileError,
+                    string.Format(SharedResources.ConfigFileErrorMessage, ProductName, Supplier));
             }
             Result result = base.OnStartup(application);
             if (result != Result.Succeeded)
@@ -162,8 +162,8 @@ namespace Dratezo.McNext.RevitPlugin
             catch (Exception e)
             {
                 return ErrorHandler.HandleException(application.ControlledApplication, e,
-                    string.Format(Properties_Resources.LiveDirectoryTitle, ProductName),
-                    string.Format(Properties_Resources.LiveDirectoryError, ProductName, Supplier));
+                    string.Format(SharedResources.LiveDirectoryTitle, ProductName),
+                    string.Format(SharedResources.LiveDirectoryError, ProductName, Supplier));
             }
             try
             {
@@ -172,8 +172,8 @@ namespace Dratezo.McNext.RevitPlugin
             catch (Exception e)
             {
                 return ErrorHandler.HandleException(application.ControlledApplication, e,
-                    string.Format(Properties_Resources.UpgradeInitErrorTitle, ProductName),
-                    string.Format(Properties_Resources.UpgradeInitErrorMessage, ProductName, Supplier));
+                    string.Format(SharedResources.UpgradeInitErrorTitle, ProductName),
+                    string.Format(SharedResources.UpgradeInitErrorMessage, ProductName, Supplier));
             }
             // LoadSymbols is not wrapped in a handler, so an image that cannot be found in either
             // assembly throws out of OnStartup.
@@ -185,7 +185,7 @@ namespace Dratezo.McNext.RevitPlugin
             catch (Exception e)
             {
                 return ErrorHandler.HandleException(application.ControlledApplication, e,
-                    Properties_Resources.UIActivationErrorTitle, Properties_Resources.UIActivationErrorMessage);
+                    SharedResources.UIActivationErrorTitle, SharedResources.UIActivationErrorMessage);
             }
 
             // The duplicate detector is created only once every earlier step has succeeded.
@@ -249,7 +249,7 @@ namespace Dratezo.McNext.RevitPlugin
             base.ApplyLocalization(application, iniFile);
             // Runs after the base class has set the shared culture, so this plugin's own resources
             // use the same language.
-            McNext.RevitPlugin.Properties.Resources.Culture = Properties_Resources.Culture;
+            McNext.RevitPlugin.Properties.Resources.Culture = SharedResources.Culture;
         }
 
         private void InitializeRibbon(UIControlledApplication application)
@@ -261,26 +261,26 @@ namespace Dratezo.McNext.RevitPlugin
             application.CreateRibbonTab(tabTitle);
             RibbonPanel settingsPanel = application.CreateRibbonPanel(tabTitle, string.Format(McNext.RevitPlugin.Properties.Resources.Settings, ProductName));
             RibbonPanel editPanel = application.CreateRibbonPanel(tabTitle, McNext.RevitPlugin.Properties.Resources.Edit);
-            RibbonPanel placementPanel = application.CreateRibbonPanel(tabTitle, Properties_Resources.Placement);
+            RibbonPanel placementPanel = application.CreateRibbonPanel(tabTitle, SharedResources.Placement);
             RibbonPanel visibilityPanel = application.CreateRibbonPanel(tabTitle, McNext.RevitPlugin.Properties.Resources.Visibility);
             RibbonPanel autoPlacementPanel = application.CreateRibbonPanel(tabTitle, McNext.RevitPlugin.Properties.Resources.AutoPlacement);
-            RibbonPanel tagPanel = application.CreateRibbonPanel(tabTitle, Properties_Resources.Tag);
-            RibbonPanel mepPanel = application.CreateRibbonPanel(tabTitle, Properties_Resources.Mep);
+            RibbonPanel tagPanel = application.CreateRibbonPanel(tabTitle, SharedResources.Tag);
+            RibbonPanel mepPanel = application.CreateRibbonPanel(tabTitle, SharedResources.Mep);
             RibbonPanel deviationPanel = application.CreateRibbonPanel(tabTitle, McNext.RevitPlugin.Properties.Resources.Deviations);
             RibbonPanel exportPanel = application.CreateRibbonPanel(tabTitle, McNext.RevitPlugin.Properties.Resources.Export);
             RibbonPanel markerPanel = application.CreateRibbonPanel(tabTitle, McNext.RevitPlugin.Properties.Resources.Markers);
             
-            CreatePushButton<SettingsCommand>(settingsPanel, "Settings", Properties_Resources.SettingsButtonText, "component/Images/Settings.png");
-            CreatePushButton<ImportFromFileCommand>(settingsPanel, "UpdateProject", Properties_Resources.UpdateProjectButtonText, "component/Images/UpdateProject.png");
+            CreatePushButton<SettingsCommand>(settingsPanel, "Settings", SharedResources.SettingsButtonText, "component/Images/Settings.png");
+            CreatePushButton<ImportFromFileCommand>(settingsPanel, "UpdateProject", SharedResources.UpdateProjectButtonText, "component/Images/UpdateProject.png");
             CreatePushButton<EditPointsCommand>(editPanel, "EditPoints", McNext.RevitPlugin.Properties.Resources.EditPointsButtonText, "component/Images/EditPoints.png");
             
             CreatePushButton<PasteFromClipboardCommand>(placementPanel, "InsertPointsFromClipboard", McNext.RevitPlugin.Properties.Resources.InsertPointsFromClipboardButtonText, "component/Images/InsertPointsFromClipboard.png");
-            CreatePushButton<PlaceTopRightCommand>(placementPanel, "InsertPointsTopRight", Properties_Resources.InsertPointsButtonText, "component/Images/InsertPoints.png");
+            CreatePushButton<PlaceTopRightCommand>(placementPanel, "InsertPointsTopRight", SharedResources.InsertPointsButtonText, "component/Images/InsertPoints.png");
             // The combo box is stored in PlacementComboBox so the placement mode chosen here can
             // be read later.
-            PlacementComboBox = (ComboBox)placementPanel.AddItem(new ComboBoxData(Properties_Resources.Placement));
-            PlacementComboBox.AddItem(new ComboBoxMemberData(Properties_Resources.PlaceWorkplaneBased, Properties_Resources.PlaceWorkplaneBased));
-            PlacementComboBox.AddItem(new ComboBoxMemberData(Properties_Resources.LevelBased, Properties_Resources.LevelBased));
+            PlacementComboBox = (ComboBox)placementPanel.AddItem(new ComboBoxData(SharedResources.Placement));
+            PlacementComboBox.AddItem(new ComboBoxMemberData(SharedResources.PlaceWorkplaneBased, SharedResources.PlaceWorkplaneBased));
+            PlacementComboBox.AddItem(new ComboBoxMemberData(SharedResources.LevelBased, SharedResources.LevelBased));
 
             CreatePushButton<VisibilityCommand>(visibilityPanel, "PointGroupVisibilityWindow", McNext.RevitPlugin.Properties.Resources.VisibilityWindow, "component/Images/hide.png");
 
@@ -292,9 +292,9 @@ namespace Dratezo.McNext.RevitPlugin
 
             // With IsSynchronizedWithCurrentItem set, the split button shows the item that was
             // used last.
-            var tagSplitButton = tagPanel.AddItem(new SplitButtonData("Tag", Properties_Resources.Tag)) as SplitButton;
+            var tagSplitButton = tagPanel.AddItem(new SplitButtonData("Tag", SharedResources.Tag)) as SplitButton;
             tagSplitButton!.IsSynchronizedWithCurrentItem = true;
-            var tagPoints = tagSplitButton.AddPushButton(new PushButtonData("Tag", Properties_Resources.TagButtonText, assemblyLocation, typeof(TagCommand).FullName));
+            var tagPoints = tagSplitButton.AddPushButton(new PushButtonData("Tag", SharedResources.TagButtonText, assemblyLocation, typeof(TagCommand).FullName));
             tagPoints.LargeImage = CreateBitmapImage("component/Images/Tag.png");
             // Buttons added to a split button skip CreatePushButton, so nothing at compile time
             // checks that these command types also implement IExternalCommandAvailability.
@@ -303,30 +303,30 @@ namespace Dratezo.McNext.RevitPlugin
             tagDeviations.LargeImage = CreateBitmapImage("component/Images/Tag.png");
             tagDeviations.AvailabilityClassName = typeof(TagDeviationsCommand).FullName;
 
-            var placeMepSplitButton = mepPanel.AddItem(new SplitButtonData("Mep", Properties_Resources.MepFabricationHangersButtonText)) as SplitButton;
+            var placeMepSplitButton = mepPanel.AddItem(new SplitButtonData("Mep", SharedResources.MepFabricationHangersButtonText)) as SplitButton;
             placeMepSplitButton!.IsSynchronizedWithCurrentItem = true;
-            var placeMepHangar = placeMepSplitButton.AddPushButton(new PushButtonData("MepHangar", Properties_Resources.MepFabricationHangersButtonText, assemblyLocation, typeof(PlaceMepHangarPointsCommand).FullName));
+            var placeMepHangar = placeMepSplitButton.AddPushButton(new PushButtonData("MepHangar", SharedResources.MepFabricationHangersButtonText, assemblyLocation, typeof(PlaceMepHangarPointsCommand).FullName));
             placeMepHangar.AvailabilityClassName = typeof(PlaceMepHangarPointsCommand).FullName;
             placeMepHangar.LargeImage = CreateBitmapImage("component/Images/AutoInsertFabrication.png");
-            var placeMepParts = placeMepSplitButton.AddPushButton(new PushButtonData("MepParts", Properties_Resources.MepFabricationPartsButtonText, assemblyLocation, typeof(PlaceMepPartsPointsCommand).FullName));
+            var placeMepParts = placeMepSplitButton.AddPushButton(new PushButtonData("MepParts", SharedResources.MepFabricationPartsButtonText, assemblyLocation, typeof(PlaceMepPartsPointsCommand).FullName));
             placeMepParts.AvailabilityClassName = typeof(PlaceMepPartsPointsCommand).FullName;
             placeMepParts.LargeImage = CreateBitmapImage("component/Images/AutoInsertFabrication.png");
            
 
             CreatePushButton<GenerateDeviationsCommand>(deviationPanel, "GenerateDeviationsGrid", McNext.RevitPlugin.Properties.Resources.GenerateDeviations, "component/Images/GenerateDeviations.png");
 
-            var exportSplitButton = exportPanel.AddItem(new SplitButtonData("Export", Properties_Resources.ExportSplitButtonText)) as SplitButton;
+            var exportSplitButton = exportPanel.AddItem(new SplitButtonData("Export", SharedResources.ExportSplitButtonText)) as SplitButton;
             exportSplitButton!.IsSynchronizedWithCurrentItem = true;
-            var exportPoints = exportSplitButton.AddPushButton(new PushButtonData("ExportPoints", Properties_Resources.ExportPointsButtonText, assemblyLocation, typeof(ExportToFileCommand).FullName));
+            var exportPoints = exportSplitButton.AddPushButton(new PushButtonData("ExportPoints", SharedResources.ExportPointsButtonText, assemblyLocation, typeof(ExportToFileCommand).FullName));
             exportPoints.LargeImage = CreateBitmapImage("component/Images/ExportPoints.png");
             exportPoints.AvailabilityClassName = typeof(ExportToFileCommand).FullName;
-            var exportBackgroundfileAndPoints = exportSplitButton.AddPushButton(new PushButtonData("ExportBackgroundfileAndPoints", Properties_Resources.ExportBackgroundfileAndPointsButtonText, assemblyLocation, typeof(ExportBackgroundfileAndPointsCommand).FullName));
+            var exportBackgroundfileAndPoints = exportSplitButton.AddPushButton(new PushButtonData("ExportBackgroundfileAndPoints", SharedResources.ExportBackgroundfileAndPointsButtonText, assemblyLocation, typeof(ExportBackgroundfileAndPointsCommand).FullName));
             exportBackgroundfileAndPoints.LargeImage = CreateBitmapImage("component/Images/ExportBackgroundfile.png");
             exportBackgroundfileAndPoints.AvailabilityClassName = typeof(ExportBackgroundfileAndPointsCommand).FullName;
             // Every item added to this panel after AddSlideOut lands in the slide-out, so
             // ExportSettings appears there.
             exportPanel.AddSlideOut();
-            CreatePushButton<ExportSettingsCommand>(exportPanel, "ExportSettings", Properties_Resources.ExportSettings, "component/Images/ExportSettings.png");
+            CreatePushButton<ExportSettingsCommand>(exportPanel, "ExportSettings", SharedResources.ExportSettings, "component/Images/ExportSettings.png");
 
             // The marker panel starts hidden. PanelVisibilityController receives it apart from the
             // main panels. The controller instance is not stored.
@@ -368,9 +368,9 @@ namespace Dratezo.McNext.RevitPlugin
             var generateCommand = new GenerateDeviationsCommand();
             var importDeviationsCommand = new ImportDeviationsCommand();
             application.ControlledApplication.WriteJournalComment($@"Start monitoring Live Folder {livefolder}", true);
-            bool mc2OrTpcon = Product == DratezoProduct.Tpc2013;
+            bool isTpc = Product == DratezoProduct.Tpc2013;
             Monitor = new LiveDirectoryMonitor(livefolder, application, importCommand, this,
-                mc2OrTpcon ? "tpcImport.txt" : "mcImport.txt", Properties_Resources.ImportReadyMessage);
+                isTpc ? "tpcImport.txt" : "mcImport.txt", SharedResources.ImportReadyMessage);
             // Every handler builds a fresh SettingModel from the event's document, because
             // settings are stored per document. Exceptions are caught and reported here so that
             // they never escape the monitor's event.
@@ -386,14 +386,14 @@ namespace Dratezo.McNext.RevitPlugin
                 catch (Exception ex)
                 {
                     ErrorHandler.HandleException(application.ControlledApplication, ex,
-                        string.Format(Properties_Resources.LiveDirectoryTitle, ProductName), string.Format(Properties_Resources.LiveDirectoryError, ProductName, Supplier));
+                        string.Format(SharedResources.LiveDirectoryTitle, ProductName), string.Format(SharedResources.LiveDirectoryError, ProductName, Supplier));
                 }
             };
 
             // Generating deviations also gets the live folder path, in addition to the document
             // and settings.
             GenerateMonitor = new LiveDirectoryMonitor(livefolder, application, generateCommand, this,
-                mc2OrTpcon ? "tpcMeasuredPoints.txt" : "mcMeasuredPoints.txt", McNext.RevitPlugin.Properties.Resources.DeviationsReadyMessage);
+                isTpc ? "tpcMeasuredPoints.txt" : "mcMeasuredPoints.txt", McNext.RevitPlugin.Properties.Resources.DeviationsReadyMessage);
             GenerateMonitor.ImportReady += (sender, e) =>
             {
                 try
@@ -404,13 +404,13 @@ namespace Dratezo.McNext.RevitPlugin
                 catch (Exception ex)
                 {
                     ErrorHandler.HandleException(application.ControlledApplication, ex,
-                        string.Format(Properties_Resources.LiveDirectoryTitle, ProductName), string.Format(Properties_Resources.LiveDirectoryError, ProductName, Supplier));
+                        string.Format(SharedResources.LiveDirectoryTitle, ProductName), string.Format(SharedResources.LiveDirectoryError, ProductName, Supplier));
                 }
             };
 
             // This monitor gets no ready message, unlike the other two.
             ImportDeviationsMonitor = new LiveDirectoryMonitor(livefolder, application, importDeviationsCommand, this,
-                mc2OrTpcon ? "tpcImportDeviations.txt" : "mcImportDeviations.txt");
+                isTpc ? "tpcImportDeviations.txt" : "mcImportDeviations.txt");
             ImportDeviationsMonitor.ImportReady += (sender, e) =>
             {
                 try
@@ -422,7 +422,7 @@ namespace Dratezo.McNext.RevitPlugin
                 catch (Exception ex)
                 {
                     ErrorHandler.HandleException(application.ControlledApplication, ex,
-                        string.Format(Properties_Resources.LiveDirectoryTitle, ProductName), string.Format(Properties_Resources.LiveDirectoryError, ProductName, Supplier));
+                        string.Format(SharedResources.LiveDirectoryTitle, ProductName), string.Format(SharedResources.LiveDirectoryError, ProductName, Supplier));
                 }
             };
         }
