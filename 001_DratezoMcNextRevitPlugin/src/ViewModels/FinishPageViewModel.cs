@@ -9,9 +9,9 @@ namespace Dratezo.McNext.RevitPlugin.ViewModels
 {
     public class FinishPageViewModel : ViewModelBase<IFinishPage>
     {
-        public FinishPageViewModel(IFinishPage startPageModel)
+        public FinishPageViewModel(IFinishPage finishPageModel)
         {
-            Model = startPageModel;
+            Model = finishPageModel;
         }
 
         public string FinishPageDescription
@@ -31,8 +31,7 @@ namespace Dratezo.McNext.RevitPlugin.ViewModels
                 // Putting the assembly name in the pack URI makes it resolve inside this add-in's
                 // assembly rather than the host's. Each read creates a new BitmapImage.
                 var uri = new Uri(string.Format("pack://application:,,,/{0};component/Images/WizardImageBig.png", Assembly.GetExecutingAssembly().GetName().Name));
-                var source = new BitmapImage(uri);
-                return source;
+                return new BitmapImage(uri);
             }
         }
     }

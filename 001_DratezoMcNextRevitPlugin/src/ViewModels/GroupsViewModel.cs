@@ -105,8 +105,7 @@ namespace Dratezo.McNext.RevitPlugin.ViewModels
             get
             {
                 var uri = new System.Uri(string.Format("pack://application:,,,/{0};component/Images/Note.png", Assembly.GetExecutingAssembly().GetName().Name));
-                var source = new System.Windows.Media.Imaging.BitmapImage(uri);
-                return source;
+                return new System.Windows.Media.Imaging.BitmapImage(uri);
             }
         }
     }

@@ -20,8 +20,7 @@ namespace Dratezo.McNext.RevitPlugin.ViewModels
         {
             get
             {
-                var readonlyPoints = new ReadOnlyCollection<Point>(undoPoints);
-                return readonlyPoints;
+                return new ReadOnlyCollection<Point>(undoPoints);
             }
         }
         private List<Point> undoPoints;
