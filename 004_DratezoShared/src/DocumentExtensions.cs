@@ -20,8 +20,8 @@ namespace Dratezo.Shared
             // One instance filter per symbol of a point family, combined with OR, so instances of
             // any point type match.
             var allFilters =
-                (from point in document.GetPointFamilySymbols()
-                 select new FamilyInstanceFilter(document, point.Id)).OfType<ElementFilter>().ToArray();
+                (from symbol in document.GetPointFamilySymbols()
+                 select new FamilyInstanceFilter(document, symbol.Id)).OfType<ElementFilter>().ToArray();
             if (allFilters.Length == 0)
             {
                 return Enumerable.Empty<FamilyInstance>();

@@ -116,11 +116,11 @@ namespace Dratezo.Shared
                 Assembly assembly = Assembly.GetExecutingAssembly();
                 try
                 {
-                    object att =
+                    object companyAttribute =
                         assembly.GetCustomAttributes(false).FirstOrDefault(x => x is AssemblyCompanyAttribute);
-                    if(att != null)
+                    if(companyAttribute != null)
                     {
-                        return ((AssemblyCompanyAttribute)att).Company;
+                        return ((AssemblyCompanyAttribute)companyAttribute).Company;
                     }
                 }
                 catch(ArgumentNullException)

@@ -34,9 +34,9 @@ public class ExportCommandBase : CommandBase
         int configExportUnit;
         PropOverrideMode configOverrides;
         string configLayerMapping;
-        LineScaling configlineScaling;
+        LineScaling configLineScaling;
         ExportColorMode configColors;
-        SolidGeometry configgeometry;
+        SolidGeometry configGeometry;
         // DXF and DWG use shared coordinates only when the survey point is the chosen origin,
         // matching the origin the point text export uses.
         bool sharedCoordinates = store.Retrieve().CoordinateSystem == ExportCoordinateSystem.UseSurveyPointAsOrigin;
@@ -50,9 +50,9 @@ public class ExportCommandBase : CommandBase
             configExportUnit = iniFile.ScaleBGToMCUnits;
             configOverrides = iniFile.PropOverrides;
             configLayerMapping = iniFile.LayerMapping;
-            configlineScaling = iniFile.LineScaling;
+            configLineScaling = iniFile.LineScaling;
             configColors = iniFile.Colors;
-            configgeometry = iniFile.ExportOfSolids;
+            configGeometry = iniFile.ExportOfSolids;
             configVersion = iniFile.FileVersion;
             configIfcVersion = iniFile.IFCExportProfile;
         }
@@ -129,10 +129,10 @@ public class ExportCommandBase : CommandBase
                             ACAPreference = ACAObjectPreference.Geometry,
                             Colors = configColors,
                             ExportingAreas = false,
-                            ExportOfSolids = configgeometry,
+                            ExportOfSolids = configGeometry,
                             FileVersion = configVersion,
                             LayerMapping = configLayerMapping,
-                            LineScaling = configlineScaling,
+                            LineScaling = configLineScaling,
                             PropOverrides = configOverrides,
                             SharedCoords = sharedCoordinates,
                             TargetUnit = ExportUnit.Meter
@@ -150,10 +150,10 @@ public class ExportCommandBase : CommandBase
                             ACAPreference = ACAObjectPreference.Geometry,
                             Colors = configColors,
                             ExportingAreas = false,
-                            ExportOfSolids = configgeometry,
+                            ExportOfSolids = configGeometry,
                             FileVersion = configVersion,
                             LayerMapping = configLayerMapping,
-                            LineScaling = configlineScaling,
+                            LineScaling = configLineScaling,
                             MergedViews = false,
                             PropOverrides = configOverrides,
                             SharedCoords = sharedCoordinates,
@@ -186,10 +186,10 @@ public class ExportCommandBase : CommandBase
                             ACAPreference = ACAObjectPreference.Geometry,
                             Colors = configColors,
                             ExportingAreas = false,
-                            ExportOfSolids = configgeometry,
+                            ExportOfSolids = configGeometry,
                             FileVersion = configVersion,
                             LayerMapping = configLayerMapping,
-                            LineScaling = configlineScaling,
+                            LineScaling = configLineScaling,
                             PropOverrides = configOverrides,
                             SharedCoords = sharedCoordinates,
                             TargetUnit = ExportUnit.Foot
@@ -207,10 +207,10 @@ public class ExportCommandBase : CommandBase
                             ACAPreference = ACAObjectPreference.Geometry,
                             Colors = configColors,
                             ExportingAreas = false,
-                            ExportOfSolids = configgeometry,
+                            ExportOfSolids = configGeometry,
                             FileVersion = configVersion,
                             LayerMapping = configLayerMapping,
-                            LineScaling = configlineScaling,
+                            LineScaling = configLineScaling,
                             MergedViews = false,
                             PropOverrides = configOverrides,
                             SharedCoords = sharedCoordinates,
@@ -242,10 +242,10 @@ public class ExportCommandBase : CommandBase
                         ACAPreference = ACAObjectPreference.Geometry,
                         Colors = configColors,
                         ExportingAreas = false,
-                        ExportOfSolids = configgeometry,
+                        ExportOfSolids = configGeometry,
                         FileVersion = configVersion,
                         LayerMapping = configLayerMapping,
-                        LineScaling = configlineScaling,
+                        LineScaling = configLineScaling,
                         PropOverrides = configOverrides,
                         SharedCoords = sharedCoordinates,
                         TargetUnit = ExportUnit.Default
@@ -263,10 +263,10 @@ public class ExportCommandBase : CommandBase
                         ACAPreference = ACAObjectPreference.Geometry,
                         Colors = configColors,
                         ExportingAreas = false,
-                        ExportOfSolids = configgeometry,
+                        ExportOfSolids = configGeometry,
                         FileVersion = configVersion,
                         LayerMapping = configLayerMapping,
-                        LineScaling = configlineScaling,
+                        LineScaling = configLineScaling,
                         MergedViews = false,
                         PropOverrides = configOverrides,
                         SharedCoords = sharedCoordinates,

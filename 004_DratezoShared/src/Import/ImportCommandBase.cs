@@ -75,7 +75,7 @@ namespace Dratezo.Shared.Import
             if(transformation == null)
                 throw new ArgumentNullException(nameof(transformation));
 
-            List<PointGroup> points = new List<PointGroup>();
+            List<PointGroup> pointGroups = new List<PointGroup>();
 
             application.WriteJournalComment($"Starting the actual import from file {importFile}", true);
 
@@ -101,14 +101,14 @@ namespace Dratezo.Shared.Import
                         string groupName = nameMatch.Groups[1].Value;
 
                         // Tries to find a point group with the given name.
-                        currentGroup = points.SingleOrDefault(x => x.Name == groupName);
+                        currentGroup = pointGroups.SingleOrDefault(x => x.Name == groupName);
 
                         // Creates a new group.
                         if(currentGroup == null)
                         {
                             // Groups read from a file always start numbering at 1.
                             currentGroup = new PointGroup(groupName, 1);
-                            points.Add(currentGroup);
+                            pointGroups.Add(currentGroup);
                         }
 
                         continue;
@@ -127,7 +127,7 @@ namespace Dratezo.Shared.Import
             }
 
             // A file with no headers and no data lines yields an empty list.
-            return points;
+            return pointGroups;
         }
     }
 }

@@ -27,11 +27,11 @@ public class Tag
         collector.OwnedByView(view.Id);
         collector.WherePasses(new ElementClassFilter(typeof(IndependentTag)));
 
-        var instanceDistance = from element in collector.Cast<IndependentTag>()
-            from fi in element.GetTaggedLocalElements().OfType<FamilyInstance>().Cast<FamilyInstance>()
+        var taggedInstances = from element in collector.Cast<IndependentTag>()
+            from fi in element.GetTaggedLocalElements().OfType<FamilyInstance>()
             select new { element, fi };
 
-        var items = from a in instanceDistance
+        var items = from a in taggedInstances
             where a.fi is { Symbol: not null }
             join s in pointSymbols.Cast<FamilySymbol>() on a.fi.Symbol.Id equals s.Id
             select new Tag { Instance = a.element, Host = a.fi };
@@ -48,11 +48,11 @@ public class Tag
         collector.OwnedByView(view.Id);
         collector.WherePasses(new ElementClassFilter(typeof(IndependentTag)));
 
-        var instanceDistance = from element in collector.Cast<IndependentTag>()
-            from fi in element.GetTaggedLocalElements().OfType<FamilyInstance>().Cast<FamilyInstance>()
+        var taggedInstances = from element in collector.Cast<IndependentTag>()
+            from fi in element.GetTaggedLocalElements().OfType<FamilyInstance>()
             select new { element, fi };
 
-        var items = from a in instanceDistance
+        var items = from a in taggedInstances
             where a.fi is { Symbol: not null } && a.fi.Symbol.Name == symbolName
             select new Tag { Instance = a.element, Host = a.fi };
 
@@ -69,11 +69,11 @@ public class Tag
         collector.OwnedByView(view.Id);
         collector.WherePasses(new ElementClassFilter(typeof(IndependentTag)));
 
-        var instanceDistance = from element in collector.Cast<IndependentTag>()
-            from fi in element.GetTaggedLocalElements().OfType<FamilyInstance>().Cast<FamilyInstance>()
+        var taggedInstances = from element in collector.Cast<IndependentTag>()
+            from fi in element.GetTaggedLocalElements().OfType<FamilyInstance>()
             select new { element, fi };
 
-        var items = from a in instanceDistance
+        var items = from a in taggedInstances
             where a.fi != null
             join inst in ids on a.fi.Id equals inst
             select new Tag { Instance = a.element, Host = a.fi };

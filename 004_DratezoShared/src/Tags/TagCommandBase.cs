@@ -31,9 +31,9 @@ public class TagCommandBase : CommandBase
 
             var document = applicationData.ActiveUIDocument.Document;
 
-            var shared = GetExternalApplication<RevitApplicationBase>(applicationData);
+            var revitApplication = GetExternalApplication<RevitApplicationBase>(applicationData);
 
-            if (shared.Upgrader.NeedsUpgrade(document)) return AddToCache(false);
+            if (revitApplication.Upgrader.NeedsUpgrade(document)) return AddToCache(false);
 
             foreach (var symbol in Symbol.GetAllFromDocument(document))
             {
@@ -133,7 +133,7 @@ public class TagCommandBase : CommandBase
         var existingTags = Tag.FromDocument(document.ActiveView, document).ToList();
         // Host ids are captured before any deletion, so the skip check below reflects the tags
         // present on entry.
-        var tags = existingTags.Select(x => x.Host.Id).ToList();
+        var taggedHostIds = existingTags.Select(x => x.Host.Id).ToList();
 
         if (deleteTags)
             foreach (var existingTag in existingTags)
@@ -148,7 +148,7 @@ public class TagCommandBase : CommandBase
 
             // With deleteTags, every old tag has been removed, so each visible point gets a fresh
             // tag.
-            if (!deleteTags && tags.Contains(point.Instance.Id)) continue;
+            if (!deleteTags && taggedHostIds.Contains(point.Instance.Id)) continue;
 
             var instance = point.Instance;
             var xyz = (instance.Location as LocationPoint).Point;
@@ -156,13 +156,13 @@ public class TagCommandBase : CommandBase
             xyz = GetTagHeadPosition(corner, xyz, pointSize);
 
             var reference = new Reference(instance);
-            var newTg = IndependentTag.Create(document, view.Id, reference, true, TagMode.TM_ADDBY_CATEGORY,
+            var newTag = IndependentTag.Create(document, view.Id, reference, true, TagMode.TM_ADDBY_CATEGORY,
                 TagOrientation.Horizontal, xyz);
             // Assigned again after creation so the head sits at the computed corner offset.
-            newTg.TagHeadPosition = xyz;
+            newTag.TagHeadPosition = xyz;
             // This runs after the tag is created, so an unlisted annotation throws with the new
             // tag already in the document.
-            UpdateTagTypeId(document, annotation, newTg);
+            UpdateTagTypeId(document, annotation, newTag);
         }
     }
 

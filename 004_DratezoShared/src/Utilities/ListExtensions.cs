@@ -41,17 +41,17 @@ namespace Dratezo.Shared.Utilities
             }
             else
             {
-                // num counts the elements already passed, so each recursion only sees later
+                // skipCount counts the elements already passed, so each recursion only sees later
                 // elements, keeping order without repeats. Example: [a, b, c] with k = 2 gives [a,
                 // b], [a, c], [b, c].
-                var num = 1;
+                var skipCount = 1;
                 using var enumerator = elements.GetEnumerator();
                 while (enumerator.MoveNext())
                 {
                     var element = enumerator.Current;
                     // Skip re-enumerates elements at every level, so the source must yield the
                     // same sequence each time it is enumerated.
-                    result.AddRange(Combinations(elements.Skip(num++), k - 1).Select(combination => new[] { element }.Concat(combination).ToArray()));
+                    result.AddRange(Combinations(elements.Skip(skipCount++), k - 1).Select(combination => new[] { element }.Concat(combination).ToArray()));
                 }
             }
 
