@@ -2,7 +2,7 @@ namespace Dratezo.Shared.Utilities
 {
     using System;
     using Autodesk.Revit.UI;
-    using AutoApplication = Autodesk.Revit.ApplicationServices.Application;
+    using Application = Autodesk.Revit.ApplicationServices.Application;
     using ControlledApplication = Autodesk.Revit.ApplicationServices.ControlledApplication;
 
     /// <summary>
@@ -26,7 +26,7 @@ namespace Dratezo.Shared.Utilities
         ///     title.
         /// </exception>
         /// <exception cref="System.ArgumentNullException">localizedMessage.</exception>
-        public static Result HandleException(AutoApplication application, Exception ex, string title, string localizedMessage)
+        public static Result HandleException(Application application, Exception ex, string title, string localizedMessage)
         {
             // All arguments are checked before anything reaches the journal, so a bad call throws
             // instead of returning Failed.
