@@ -74,9 +74,7 @@ namespace Dratezo.Shared.Points
                 FilteredElementCollector collector = new FilteredElementCollector(document).WherePasses(new ElementClassFilter(typeof(Family)));
                 // True as soon as one family named "Point" exists. Any failure, including a null
                 // document, reads as false.
-                bool availble = collector.Where(element => element.Name == "Point").Any();
-
-                return availble;
+                return collector.Where(element => element.Name == "Point").Any();
             }
             catch(Exception)
             {

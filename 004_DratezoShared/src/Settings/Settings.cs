@@ -123,7 +123,7 @@ namespace Dratezo.Shared.Settings
                             transaction.Start();
                             // The same version string is used in both the point-family path and
                             // the tag path, so changing it moves both lookups.
-                            const string revitVersion = "2027";
+                            const string revitVersion = RevitVersion.Current;
 
                             switch (revitApplication.Product)
                             {
