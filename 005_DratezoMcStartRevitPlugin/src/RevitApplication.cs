@@ -203,8 +203,8 @@ namespace Dratezo.McStart.RevitPlugin
             tagPointsBtn.AvailabilityClassName = typeof(Tags.TagCommand).FullName;
 
             var exportPanel = application.CreateRibbonPanel(revitTab, McStart.RevitPlugin.Properties.Resources.Export);
-            var splita = new SplitButtonData("Export", Properties.Resources.ExportSplitButtonText) as SplitButtonData;
-            var splitButton = exportPanel.AddItem(splita) as SplitButton;
+            var splitButtonData = new SplitButtonData("Export", Properties.Resources.ExportSplitButtonText);
+            var splitButton = exportPanel.AddItem(splitButtonData) as SplitButton;
             // The split button's face switches to the export item used last.
             splitButton.IsSynchronizedWithCurrentItem = true;
 
@@ -266,8 +266,8 @@ namespace Dratezo.McStart.RevitPlugin
         /// </summary>
         private void CreateVisibilityPanel(UIControlledApplication application)
         {
-            var Panel = application.CreateRibbonPanel(string.Format(McStart.RevitPlugin.Properties.Resources.RibbonTabTitle, ProductName), McStart.RevitPlugin.Properties.Resources.Visibility);
-            var visibilityBtn = Panel.AddItem(new PushButtonData("VisibilityWindow", McStart.RevitPlugin.Properties.Resources.VisibilityWindow,
+            var visibilityPanel = application.CreateRibbonPanel(string.Format(McStart.RevitPlugin.Properties.Resources.RibbonTabTitle, ProductName), McStart.RevitPlugin.Properties.Resources.Visibility);
+            var visibilityBtn = visibilityPanel.AddItem(new PushButtonData("VisibilityWindow", McStart.RevitPlugin.Properties.Resources.VisibilityWindow,
                                               Assembly.GetExecutingAssembly().Location, typeof(Visibility.VisibilityCommand).FullName)) as PushButton;
             visibilityBtn.LargeImage = new BitmapImage(new Uri($"pack://application:,,,/{Assembly.GetExecutingAssembly().GetName().Name};component/Images/Hide.png"));
             visibilityBtn.AvailabilityClassName = typeof(Visibility.VisibilityCommand).FullName;

@@ -63,11 +63,11 @@ namespace Dratezo.McStart.RevitPlugin.Export
                     new("Design Point", 1), new("Measurement Point", 1)
                 ];
 
-                IEnumerable<PointGroup> pointGroupscollection;
+                IEnumerable<PointGroup> pointGroups;
                 try
                 {
                     // Points are read in meters whatever unit the settings hold.
-                    pointGroupscollection = PointGroup.FromDocument(document, UnitTypeId.Meters, revitApplication, acceptedPointGroups);
+                    pointGroups = PointGroup.FromDocument(document, UnitTypeId.Meters, revitApplication, acceptedPointGroups);
                 }
                 catch (Exception e)
                 {
@@ -78,7 +78,7 @@ namespace Dratezo.McStart.RevitPlugin.Export
 
                 // The background goes first. Any result other than Succeeded returns at once, so
                 // points are never written without their background files.
-                Result retVal = ExportBackground(document, pointGroupscollection, iniFile, "mcsBackgroundFile.ifc", "mcsBackgroundFile.dwg", "mcsBackgroundFile.dxf", "mcsBackgroundFile.bmp", revitApplication, RevitApplication.ApplicationId);
+                Result retVal = ExportBackground(document, pointGroups, iniFile, "mcsBackgroundFile.ifc", "mcsBackgroundFile.dwg", "mcsBackgroundFile.dxf", "mcsBackgroundFile.bmp", revitApplication, RevitApplication.ApplicationId);
                 if (retVal != Result.Succeeded)
                 {
                     return retVal;
@@ -87,7 +87,7 @@ namespace Dratezo.McStart.RevitPlugin.Export
                 // This is the same points file name that ExportToFileCommand writes.
                 string exportFile = Path.Combine(liveFolder, @"mcsExport.txt");
 
-                retVal = ExportPointsToFile(document, pointGroupscollection, exportFile, revitApplication, settings, deviations: false, default);
+                retVal = ExportPointsToFile(document, pointGroups, exportFile, revitApplication, settings, deviations: false, default);
                 return retVal;
             }
             catch (Exception exception)

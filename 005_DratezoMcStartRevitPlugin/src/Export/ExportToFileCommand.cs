@@ -62,11 +62,11 @@ namespace Dratezo.McStart.RevitPlugin.Export
                     new("Design Point", 1), new("Measurement Point", 1)
                 ];
 
-                IEnumerable<PointGroup> pointGroupscollection;
+                IEnumerable<PointGroup> pointGroups;
                 try
                 {
                     // Points are read in meters regardless of the unit in settings.
-                    pointGroupscollection = PointGroup.FromDocument(document, UnitTypeId.Meters, revitApplication, acceptedPointGroups);
+                    pointGroups = PointGroup.FromDocument(document, UnitTypeId.Meters, revitApplication, acceptedPointGroups);
                 }
                 catch (Exception e)
                 {
@@ -78,7 +78,7 @@ namespace Dratezo.McStart.RevitPlugin.Export
                 // This is the same file name that the background-and-points export writes, so
                 // either command replaces the other's output.
                 string exportFile = Path.Combine(liveFolder, @"mcsExport.txt");
-                return ExportPointsToFile(document, pointGroupscollection, exportFile, revitApplication, settings, deviations: false, default);
+                return ExportPointsToFile(document, pointGroups, exportFile, revitApplication, settings, deviations: false, default);
             }
             catch (Exception exception)
             {

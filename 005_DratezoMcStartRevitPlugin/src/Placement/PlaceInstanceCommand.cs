@@ -24,14 +24,14 @@ public class PlaceInstanceCommand : PlaceCommandBase, IExternalCommand, IExterna
     {
         // Declared outside the try so the catch can pass them to the error handler. Either may
         // still be null there.
-        Autodesk.Revit.ApplicationServices.Application? revitApplication = null;
+        Autodesk.Revit.ApplicationServices.Application? application = null;
         RevitApplication? mouseApplication = null;
         try
         {
             UIApplication uiapp = commandData.Application;
             UIDocument uidoc = uiapp.ActiveUIDocument;
             Autodesk.Revit.DB.Document doc = uidoc.Document;
-            revitApplication = uiapp.Application;
+            application = uiapp.Application;
             mouseApplication = GetExternalApplication<RevitApplication>(uiapp);
             var settings = new SettingModel(doc, mouseApplication);
             var iniFile = mouseApplication.IniFile;
@@ -48,7 +48,7 @@ public class PlaceInstanceCommand : PlaceCommandBase, IExternalCommand, IExterna
             {
                 supplier = mouseApplication.Supplier;
             }
-            return ErrorHandler.HandleException(revitApplication, ex, Resources.PlaceSymbolErrorTitle, string.Format(Resources.PlaceSymbolErrorMessage, supplier));
+            return ErrorHandler.HandleException(application, ex, Resources.PlaceSymbolErrorTitle, string.Format(Resources.PlaceSymbolErrorMessage, supplier));
         }
     }
 

@@ -164,10 +164,10 @@ namespace Dratezo.McStart.RevitPlugin.Visibility
                     return AddToCache(false);
                 }
 
-                var application = GetExternalApplication<RevitApplication>(applicationData);
+                var revitApplication = GetExternalApplication<RevitApplication>(applicationData);
                 var document = applicationData.ActiveUIDocument.Document;
 
-                if (application.Upgrader.NeedsUpgrade(document))
+                if (revitApplication.Upgrader.NeedsUpgrade(document))
                 {
                     return AddToCache(false);
                 }

@@ -87,9 +87,9 @@ namespace Dratezo.McStart.RevitPlugin.Tags
         /// <summary>
         /// Explicit implementation that hands the whole check to the base class.
         /// </summary>
-        bool IExternalCommandAvailability.IsCommandAvailable(UIApplication e, CategorySet x)
+        bool IExternalCommandAvailability.IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories)
         {
-            return base.IsCommandAvailable(e, x);
+            return base.IsCommandAvailable(applicationData, selectedCategories);
         }
     }
 }

@@ -17,8 +17,8 @@ namespace Dratezo.McStart.RevitPlugin.Utilities
         {
             try
             {
-                var documentsFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-                Path = System.IO.Path.Combine(documentsFolder, @"DRATEZO Software\MC Start 2018\R1\MC.ini");
+                var root = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                Path = System.IO.Path.Combine(root, @"DRATEZO Software\MC Start 2018\R1\MC.ini");
                 if (!File.Exists(Path))
                 {
                     throw new FileNotFoundException(string.Format("Configuration file not found {0}", Path), Path);
