@@ -28,11 +28,11 @@ namespace Dratezo.McNext.RevitPlugin.Mep
             {
                 if (applicationData.ActiveUIDocument == null || applicationData.ActiveUIDocument.Document == null)
                     return false;
-                var app = applicationData.GetExternalApplication<RevitApplication>();
+                var revitApplication = applicationData.GetExternalApplication<RevitApplication>();
                 var document = applicationData.ActiveUIDocument.Document;
                 // The command is enabled only for documents that need no upgrade and hold at least
                 // one fabrication part.
-                return !app.Upgrader.NeedsUpgrade(document) && new FilteredElementCollector(applicationData.ActiveUIDocument.Document)
+                return !revitApplication.Upgrader.NeedsUpgrade(document) && new FilteredElementCollector(applicationData.ActiveUIDocument.Document)
                     .OfClass(typeof(FabricationPart)).Any();
             }
             catch
@@ -45,12 +45,12 @@ namespace Dratezo.McNext.RevitPlugin.Mep
         {
             #region Parameter Check
 
-            UIApplication? application = commandData.Application;
-            Document? document = application.ActiveUIDocument.Document;
-            Autodesk.Revit.ApplicationServices.Application application1 = application.Application;
+            UIApplication? uiApplication = commandData.Application;
+            Document? document = uiApplication.ActiveUIDocument.Document;
+            Autodesk.Revit.ApplicationServices.Application application = uiApplication.Application;
             // This throws when RevitApplication is not loaded, and also when it is loaded more
             // than once.
-            var revitApplication = application.LoadedApplications.OfType<RevitApplication>().SingleOrDefault() ??
+            var revitApplication = uiApplication.LoadedApplications.OfType<RevitApplication>().SingleOrDefault() ??
                                     throw new Exception("Application not found");
             SettingModel settingModel = new SettingModel(document, revitApplication);
             McIniFileBase iniFile = revitApplication.IniFile;
@@ -65,7 +65,7 @@ namespace Dratezo.McNext.RevitPlugin.Mep
            
             // The transaction starts only after the wizard is confirmed, so cancelling leaves the
             // document untouched.
-            PlacePreviewPoints(document, application1, revitApplication, settingModel, iniFile, mepModel.TargetGroupModel,
+            PlacePreviewPoints(document, application, revitApplication, settingModel, iniFile, mepModel.TargetGroupModel,
                 mepModel.PointSettingsModel, mepModel.PointPreviewModel, "Place Hangar Points");
             
             return Result.Succeeded;
@@ -74,7 +74,7 @@ namespace Dratezo.McNext.RevitPlugin.Mep
         /// Places the previewed points in one transaction, in the chosen or a new group, and stores
         /// the group's next number. The parts command places its points the same way.
         /// </summary>
-        internal static void PlacePreviewPoints(Document document, Autodesk.Revit.ApplicationServices.Application application1,
+        internal static void PlacePreviewPoints(Document document, Autodesk.Revit.ApplicationServices.Application application,
             RevitApplication revitApplication, SettingModel settingModel, McIniFileBase iniFile, TargetGroupModel targetGroupModel,
             PointSettingsModel pointSettingsModel, PointPreviewModel pointPreviewModel, string transactionName)
         {
@@ -109,7 +109,7 @@ namespace Dratezo.McNext.RevitPlugin.Mep
                     // added to the document.
                     if (pointSettingsModel.Rotation != 0d)
                     {
-                        newPoint.Rotate(application1, pointSettingsModel.Rotation);
+                        newPoint.Rotate(application, pointSettingsModel.Rotation);
                     }
                 
                 }
@@ -163,7 +163,7 @@ namespace Dratezo.McNext.RevitPlugin.Mep
                          Checked = true, Tag = x}).ToList();
             MepHangarPointsViewModel mepModel = new MepHangarPointsViewModel()
             {
-                InputData = inputData.ToArray(), Document = document
+                InputData = inputData, Document = document
             };
             mepModel.PointSettingsModel.SymbolSize = settingModel.PointSize;
                 // Numbering starts from the highest StartId of all groups, or 0 when there are no
@@ -180,7 +180,7 @@ namespace Dratezo.McNext.RevitPlugin.Mep
             // per list below.
             var hostParameters = inputData.SelectMany(MepHangarConnectorPartViewInputElement.GetParameters)
                 .Where(x => x.HasValue && x.StorageType!=StorageType.None)
-                .OrderBy(x => x.Definition.Name).Select(x => x).ToArray();
+                .OrderBy(x => x.Definition.Name).ToArray();
 
             mepModel.HostParameters = hostParameters;
             // Numbering only offers parameters that are not stored as Double; the description may
