@@ -93,14 +93,14 @@ namespace Dratezo.McNext.RevitPlugin.Edit
                             // updated in place. Otherwise they are deleted and written again.
                             if (isNameEqual && isGroupModified)
                             {
-                                AlternativeMethod(transaction, document, drawingUnits, revitApplication, model, iniFile, application, settingModel);
+                                UpdatePointsInPlace(transaction, document, drawingUnits, revitApplication, model, iniFile, application, settingModel);
 
                                 // The transaction is already committed here, so the
                                 // delete-and-rewrite path must not run as well.
                                 return;
                             }
 
-                            OriginalInnerMethod(document, drawingUnits, revitApplication, model, viewModel, settingModel, application, iniFile, transaction);
+                            DeleteAndRewritePoints(document, drawingUnits, revitApplication, model, viewModel, settingModel, application, iniFile, transaction);
                         }
                         catch (Exception exception)
                         {
@@ -133,14 +133,14 @@ namespace Dratezo.McNext.RevitPlugin.Edit
             }
         }
 
-        private static void AlternativeMethod(Transaction transaction,
-                                              Document document,
-                                              UnitKind drawingUnits,
-                                              RevitApplication revitApplication,
-                                              EditPointsModel model,
-                                              McIniFileBase iniFile,
-                                              Application application,
-                                              SettingModel settingModel)
+        private static void UpdatePointsInPlace(Transaction transaction,
+                                                Document document,
+                                                UnitKind drawingUnits,
+                                                RevitApplication revitApplication,
+                                                EditPointsModel model,
+                                                McIniFileBase iniFile,
+                                                Application application,
+                                                SettingModel settingModel)
         {
             transaction.Start();
 
@@ -208,20 +208,20 @@ namespace Dratezo.McNext.RevitPlugin.Edit
             transaction.Commit();
         }
         
-        private void OriginalInnerMethod(Document document,
-                                         UnitKind drawingUnits,
-                                         RevitApplication app,
-                                         EditPointsModel model,
-                                         EditPointsViewModel viewModel,
-                                         SettingModel settingModel,
-                                         Application application,
-                                         McIniFileBase iniFile,
-                                         Transaction transaction)
+        private void DeleteAndRewritePoints(Document document,
+                                            UnitKind drawingUnits,
+                                            RevitApplication revitApplication,
+                                            EditPointsModel model,
+                                            EditPointsViewModel viewModel,
+                                            SettingModel settingModel,
+                                            Application application,
+                                            McIniFileBase iniFile,
+                                            Transaction transaction)
         {
             // Every instance of the source group is deleted, even when EditGroup is off.
             transaction.Start();
 
-            PointGroup pointGroup = PointGroup.FromDocument(document, drawingUnits, app, model.SourceGroup.Name, model.SourceGroup.StartId);
+            PointGroup pointGroup = PointGroup.FromDocument(document, drawingUnits, revitApplication, model.SourceGroup.Name, model.SourceGroup.StartId);
 
             string? toDelete = null;
 
@@ -241,7 +241,7 @@ namespace Dratezo.McNext.RevitPlugin.Edit
             // delete leaves nothing behind in the document.
             if (viewModel.SelectGroup.EditGroup)
             {
-                List<Point> points = WritePointsToDocument(app,
+                List<Point> points = WritePointsToDocument(revitApplication,
                                               document,
                                               application,
                                               settingModel,
