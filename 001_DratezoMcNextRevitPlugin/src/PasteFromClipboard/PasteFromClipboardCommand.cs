@@ -166,12 +166,12 @@ namespace Dratezo.McNext.RevitPlugin.PasteFromClipboard
                 if (applicationData.ActiveUIDocument == null || applicationData.ActiveUIDocument.Document == null)
                     return false;
 
-                var supplier = applicationData.GetExternalApplication<RevitApplication>();
+                var revitApplication = applicationData.GetExternalApplication<RevitApplication>();
                 var document = applicationData.ActiveUIDocument.Document;
 
                 // A document that still needs upgrading never enables pasting. No answer is cached
                 // here, so every query repeats these checks.
-                if (supplier.Upgrader.NeedsUpgrade(document))
+                if (revitApplication.Upgrader.NeedsUpgrade(document))
                     return false;
 
                 return true;
@@ -215,7 +215,7 @@ namespace Dratezo.McNext.RevitPlugin.PasteFromClipboard
                     try
                     {
                         var point = new Point(line.Trim(), (UnitKind)settingModel.UnitType, false, transform);
-                        double imported2Metric;
+                        double scaleToDrawingUnits;
 
                         // The swap happens before scaling. All three axes get the same factor, so
                         // the order of the two steps does not change the result.
@@ -230,52 +230,52 @@ namespace Dratezo.McNext.RevitPlugin.PasteFromClipboard
 
                         // This factor converts the ini file's source unit to the drawing unit. For
                         // example, 2 m into a Feet drawing gives 2 × (1 / 0.3048) ≈ 6.562 ft.
-                        imported2Metric = 0.0;
+                        scaleToDrawingUnits = 0.0;
                         if (iniFile.Units == UnitKind.Meters)
                         {
                             if (drawingUnits == UnitKind.Meters)
-                                imported2Metric = 1;
+                                scaleToDrawingUnits = 1;
                             else if (drawingUnits == UnitKind.MetersCentimeters)
-                                imported2Metric = 1;
+                                scaleToDrawingUnits = 1;
                             else if (drawingUnits == UnitKind.Centimeters)
-                                imported2Metric = 100;
+                                scaleToDrawingUnits = 100;
                             else if (drawingUnits == UnitKind.Millimeters)
-                                imported2Metric = 1000;
+                                scaleToDrawingUnits = 1000;
                             else if (drawingUnits == UnitKind.FeetFractionalInches)
-                                imported2Metric = 1 / 0.3048;
+                                scaleToDrawingUnits = 1 / 0.3048;
                             else if (drawingUnits == UnitKind.Feet)
-                                imported2Metric = 1 / 0.3048;
+                                scaleToDrawingUnits = 1 / 0.3048;
                             else if (drawingUnits == UnitKind.Inches)
-                                imported2Metric = 1 / 0.0254;
+                                scaleToDrawingUnits = 1 / 0.0254;
                             else if (drawingUnits == UnitKind.FractionalInches)
-                                imported2Metric = 1 / 0.0254;
+                                scaleToDrawingUnits = 1 / 0.0254;
                         }
                         else
                         {
                             // Any source unit other than Meters is treated as feet. For example,
                             // 10 ft into Millimeters gives 10 × 304.8 = 3048 mm.
                             if (drawingUnits == UnitKind.Meters)
-                                imported2Metric = 0.3048;
+                                scaleToDrawingUnits = 0.3048;
                             else if (drawingUnits == UnitKind.MetersCentimeters)
-                                imported2Metric = 0.3048;
+                                scaleToDrawingUnits = 0.3048;
                             else if (drawingUnits == UnitKind.Centimeters)
-                                imported2Metric = 30.48;
+                                scaleToDrawingUnits = 30.48;
                             else if (drawingUnits == UnitKind.Millimeters)
-                                imported2Metric = 304.8;
+                                scaleToDrawingUnits = 304.8;
                             else if (drawingUnits == UnitKind.FeetFractionalInches)
-                                imported2Metric = 1;
+                                scaleToDrawingUnits = 1;
                             else if (drawingUnits == UnitKind.Feet)
-                                imported2Metric = 1;
+                                scaleToDrawingUnits = 1;
                             else if (drawingUnits == UnitKind.Inches)
-                                imported2Metric = 12;
+                                scaleToDrawingUnits = 12;
                             else if (drawingUnits == UnitKind.FractionalInches)
-                                imported2Metric = 12;
+                                scaleToDrawingUnits = 12;
                         }
 
                         // Heights are scaled by the same factor as the plan coordinates.
-                        point.X *= imported2Metric;
-                        point.Y *= imported2Metric;
-                        point.Z *= imported2Metric;
+                        point.X *= scaleToDrawingUnits;
+                        point.Y *= scaleToDrawingUnits;
+                        point.Z *= scaleToDrawingUnits;
 
                         // Points are keyed by point number and added to the group object itself,
                         // which may be one held in settingModel.Groups.

@@ -42,7 +42,7 @@ namespace Dratezo.McNext.RevitPlugin.Tags
                 // The join matches on element id, so selected elements that are not points are
                 // dropped. If no selected element is a point, nothing is tagged.
                 if (uidoc.Selection.GetElementIds().Any())
-                    allPoints = from x in uidoc.Selection.GetElementIds().Select(x => document.GetElement(x)).Cast<Element>()
+                    allPoints = from x in uidoc.Selection.GetElementIds().Select(x => document.GetElement(x))
                         join p in allPoints on x.Id equals p.Instance.Id
                         select p;
                 return TagPoints(document, settingModel, revitApplication, allPoints);

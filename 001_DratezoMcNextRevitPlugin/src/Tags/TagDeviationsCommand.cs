@@ -34,11 +34,11 @@ namespace Dratezo.McNext.RevitPlugin.Tags
                 application = uiapp.Application;
                 revitApplication = GetExternalApplication<RevitApplication>(uiapp);
                 var settingModel = new SettingModel(document, revitApplication);
-                var allPoints = from g in DeviationGroup.FromDocument(document, (UnitKind)settingModel.UnitType, revitApplication).ToList()
+                var deviations = from g in DeviationGroup.FromDocument(document, (UnitKind)settingModel.UnitType, revitApplication).ToList()
                     from x in g.Deviations select x.Value;
                 if (uidoc.Selection.GetElementIds().Any())
-                    allPoints = from x in uidoc.Selection.GetElementIds().Select(x => document.GetElement(x)).Cast<Element>()
-                        join p in allPoints on x.Id equals p.Instance.Id
+                    deviations = from x in uidoc.Selection.GetElementIds().Select(x => document.GetElement(x))
+                        join p in deviations on x.Id equals p.Instance.Id
                         select p;
                 var deviationAbove = revitApplication.DeviationSymbolAboveTolerance.GetFromDocument(document);
                 var deviationBelow = revitApplication.DeviationSymbolBelowTolerance.GetFromDocument(document);
@@ -49,17 +49,17 @@ namespace Dratezo.McNext.RevitPlugin.Tags
                 using (var transaction = new Transaction(document, Resources.TagDeviationsButtonText))
                 {
                     transaction.Start();
-                    foreach (var point in allPoints)
+                    foreach (var deviation in deviations)
                     {
-                        if (existingTags.Contains(point.Instance.Id)) continue;
-                        var instance = point.Instance;
+                        if (existingTags.Contains(deviation.Instance.Id)) continue;
+                        var instance = deviation.Instance;
                         // This assumes a point-based instance. A null location throws and goes to
                         // the error handler.
                         var xyz = (instance.Location as LocationPoint).Point;
                         // Converts the deviation size from drawing units to feet, the internal
                         // unit. For example, 100 mm / 304.8 ≈ 0.328 ft. Unit kinds not listed stay
                         // unchanged.
-                        var tagSize = point.DeviationSize;
+                        var tagSize = deviation.DeviationSize;
                         if (settingModel.UnitType == UnitKind.Inches)
                             tagSize /= 12;
                         else if (settingModel.UnitType == UnitKind.FractionalInches)

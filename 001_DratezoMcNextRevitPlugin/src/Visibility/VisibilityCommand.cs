@@ -48,7 +48,7 @@ namespace Dratezo.McNext.RevitPlugin.Visibility
                 var iniFile = revitApplication.IniFile;
                 view = commandData.View;
             }
-            catch (Exception readExceptions)
+            catch (Exception exception)
             {
                 // If the add-in itself could not be obtained, the message is formatted with empty
                 // supplier and product names.
@@ -57,7 +57,7 @@ namespace Dratezo.McNext.RevitPlugin.Visibility
                     : string.Empty;
                 var productName = revitApplication != null ? revitApplication.ProductName : string.Empty;
 
-                return ErrorHandler.HandleException(application, readExceptions,
+                return ErrorHandler.HandleException(application, exception,
                     Resources.ConfigFileError,
                     string.Format(Resources.ConfigFileErrorMessage, supplier, productName));
             }
@@ -69,16 +69,16 @@ namespace Dratezo.McNext.RevitPlugin.Visibility
                 var pointGroups = PointGroup.FromDocument(document, settings.UnitType, revitApplication, settings.Groups);
                 var deviationGroups = DeviationGroup.FromDocument(document, settings.UnitType, revitApplication);
                 var markerGroups = MarkerGroup.GetFromDocument(document);
-                var settingsWindow = new VisibilityWindow();
+                var visibilityWindow = new VisibilityWindow();
                 var viewModel = new VisibilityViewModel(pointGroups, deviationGroups, markerGroups, view);
                 // Runs for both Save and Close. The window is closed first. A cancelled close
                 // returns here without starting a transaction, so the view stays unchanged.
                 // Because ShowDialog is modal, this handler runs while Execute is still on the
                 // stack, which is where Revit allows document changes.
-                viewModel.RequestClose += (send, canceled) =>
+                viewModel.RequestClose += (sender, e) =>
                 {
-                    settingsWindow.Close();
-                    if (canceled.Cancel)
+                    visibilityWindow.Close();
+                    if (e.Cancel)
                     {
                         return;
                     }
@@ -247,8 +247,8 @@ namespace Dratezo.McNext.RevitPlugin.Visibility
 
                 // DataContext is set before ShowDialog so the bindings resolve against this view
                 // model when the window loads.
-                settingsWindow.DataContext = viewModel;
-                settingsWindow.ShowDialog();
+                visibilityWindow.DataContext = viewModel;
+                visibilityWindow.ShowDialog();
             }
             catch (Exception ex)
             {

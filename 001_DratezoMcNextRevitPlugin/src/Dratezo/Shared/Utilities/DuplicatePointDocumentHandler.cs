@@ -31,11 +31,11 @@ namespace Dratezo.Shared.Utilities
             _application = application;
         }
 
-        public void DetectDuplicatePoints(UIApplication gui, Document document)
+        public void DetectDuplicatePoints(UIApplication uiApplication, Document document)
         {
             try
             {
-                var application = gui.Application;
+                var application = uiApplication.Application;
                 McIniFileBase iniFile = _application.IniFile;
                 // Notifications are handled in arrival order, so a deletion queued after an
                 // addition removes the entry that addition created.
@@ -91,14 +91,14 @@ namespace Dratezo.Shared.Utilities
 
                 // Command links 1 to 3 map to renumber, move to a new group and delete. Any other
                 // result counts as cancel.
-                var modelData = ShowRenumberDialog();
-                switch (modelData)
+                var dialogResult = ShowRenumberDialog();
+                switch (dialogResult)
                 {
                     case TaskDialogResult.CommandLink1:
                         Renumber(document, duplicatePoints, iniFile);
                         break;
                     case TaskDialogResult.CommandLink2:
-                        MoveToNewGroup(document, duplicatePoints, gui.ActiveUIDocument.Application);
+                        MoveToNewGroup(document, duplicatePoints, uiApplication.ActiveUIDocument.Application);
                         break;
                     case TaskDialogResult.CommandLink3:
                         DeleteDuplicatePoints(document, duplicatePoints);
@@ -163,11 +163,11 @@ namespace Dratezo.Shared.Utilities
                 foreach (var point in duplicatePoints)
                 {
                     var location = point.Location;
-                    var scaleFactorToMetric = UnitKind.GetScaleFactor(UnitKind.Feet,
-                                                                      document.GetRevitDisplayUnitOfLength());
+                    var scaleFactorToDisplayUnit = UnitKind.GetScaleFactor(UnitKind.Feet,
+                                                                           document.GetRevitDisplayUnitOfLength());
                     // The point size is scaled from feet to the document's display length unit
                     // before the new point is created.
-                    var convertedPointSize = point.PointSize * scaleFactorToMetric;
+                    var convertedPointSize = point.PointSize * scaleFactorToDisplayUnit;
                     var newPoint = new Point(
                         location, settingModel.UnitType, transformationMatrix)
                     {
@@ -360,13 +360,13 @@ namespace Dratezo.Shared.Utilities
                                 new
                                 {
                                     element,
-                                    pId =
+                                    numberParameter =
                                         element.Parameters.Cast<Parameter>()
                                                .SingleOrDefault(x => x.Definition.Name == "Number")
                                 })
                                                 .Where(
-                                                    x => x.pId != null && x.element.Symbol.Name == point.GroupName)
-                                                .Select(x => Point.GetIntegerFromNumber(x.pId.AsString())).ToList();
+                                                    x => x.numberParameter != null && x.element.Symbol.Name == point.GroupName)
+                                                .Select(x => Point.GetIntegerFromNumber(x.numberParameter.AsString())).ToList();
                         // Max throws on an empty list, so this requires at least one instance
                         // whose type name equals the group name.
                         maxPointIds.Add(groupName, pointNumbers.Max());
