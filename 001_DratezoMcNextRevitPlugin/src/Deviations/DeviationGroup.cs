@@ -6,6 +6,7 @@ using System.Reflection;
 using Autodesk.Revit.DB;
 using Dratezo.Shared;
 using Dratezo.Shared.Points;
+using Dratezo.Shared.Utilities;
 using Transform = Autodesk.Revit.DB.Transform;
 
 namespace Dratezo.McNext.RevitPlugin.Deviations
@@ -70,7 +71,7 @@ namespace Dratezo.McNext.RevitPlugin.Deviations
             if (family == null)
             {
                 string fileName = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)!,
-                    @"Deviations\2027", RevitApplication.DeviationFamilyFileName);
+                    @"Deviations\" + RevitVersion.Current, RevitApplication.DeviationFamilyFileName);
                 if (!document.LoadFamily(fileName, out family) || family == null)
                 {
                     throw new InvalidOperationException("Family not loaded correctly");

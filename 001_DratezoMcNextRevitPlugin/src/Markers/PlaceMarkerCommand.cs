@@ -33,7 +33,7 @@ namespace Dratezo.McNext.RevitPlugin.Markers
                     {
                         transaction.Start();
                         string fileName = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)!,
-                            @"Markers\2027", RevitApplication.MarkerFamilyFileName);
+                            @"Markers\" + RevitVersion.Current, RevitApplication.MarkerFamilyFileName);
                         application.WriteJournalComment("loading marker family " + fileName, true);
                         if (!document.LoadFamily(fileName, out Family family) || family == null)
                         {
