@@ -123,9 +123,9 @@ namespace Dratezo.McNext.RevitPlugin.DefineCoordinateSystem
                             commandStack.Push(DefineCoordinateSystemState.ShowDialog);
                             break;
                         case DefineCoordinateSystemState.PickPointB:
-                            var pickedPoint2 = PickPoint(uiDocument, Resources.DCS_PointBSelectPrompt);
-                            var oldPositionB = document.ActiveProjectLocation.GetProjectPosition(pickedPoint2);
-                            model.PointB = pickedPoint2;
+                            var pickedPointB = PickPoint(uiDocument, Resources.DCS_PointBSelectPrompt);
+                            var oldPositionB = document.ActiveProjectLocation.GetProjectPosition(pickedPointB);
+                            model.PointB = pickedPointB;
                             model.OldBx = oldPositionB.EastWest;
                             model.OldBy = oldPositionB.NorthSouth;
                             model.OldBz = oldPositionB.Elevation;
@@ -219,10 +219,10 @@ namespace Dratezo.McNext.RevitPlugin.DefineCoordinateSystem
             // The new name is unique among the snapshot taken before the dialog.
             ProjectLocation nextProjectLocation = document.ActiveProjectLocation.Duplicate(model.NewName);
 
-            ProjectPosition nextProjectLocationShoveAround = new ProjectPosition(model.NewAx * scaleFactor, model.NewAy * scaleFactor, model.NewAz * scaleFactor, rotation);
+            ProjectPosition newProjectPosition = new ProjectPosition(model.NewAx * scaleFactor, model.NewAy * scaleFactor, model.NewAz * scaleFactor, rotation);
 
             // To set the projects position, its first project point is to be moved to the new coordinate. This means that the eawest and northsouth isnt always the position set by the frontend.
-            nextProjectLocation.SetProjectPosition(model.PointA, nextProjectLocationShoveAround);
+            nextProjectLocation.SetProjectPosition(model.PointA, newProjectPosition);
 
             // Without this, the new location is stored but the active location stays unchanged.
             if (model.UseNewCoordinateSystem)

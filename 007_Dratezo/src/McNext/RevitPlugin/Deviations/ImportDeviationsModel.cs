@@ -48,11 +48,11 @@ namespace Dratezo.McNext.RevitPlugin.Deviations
         /// and the section that use them. A later Unit does not re-read groups already created. The
         /// caller owns and disposes the reader.
         /// </summary>
-        public ImportDeviationsModel(StreamReader s, Document document, RevitApplication revitApplication, SettingModel settingModel, Transform transform)
+        public ImportDeviationsModel(StreamReader reader, Document document, RevitApplication revitApplication, SettingModel settingModel, Transform transform)
         {
-            while (!s.EndOfStream)
+            while (!reader.EndOfStream)
             {
-                string line = s.ReadLine().Trim();
+                string line = reader.ReadLine().Trim();
                 if (string.IsNullOrWhiteSpace(line))
                 {
                     continue;
@@ -171,12 +171,12 @@ namespace Dratezo.McNext.RevitPlugin.Deviations
                 {
                     // Skips the line directly after the header, so it is never parsed as a
                     // deviation.
-                    s.ReadLine();
+                    reader.ReadLine();
                     // Consumes the rest of the stream, so key lines after the header are read as
                     // deviations. The outer loop then ends.
-                    while (!s.EndOfStream)
+                    while (!reader.EndOfStream)
                     {
-                        line = s.ReadLine().Trim();
+                        line = reader.ReadLine().Trim();
                         var deviation = new Deviation(line, Unit, transform, ThreeDComparison);
                         // With ImportAllComparisonPoints false, only deviations above tolerance
                         // are kept.

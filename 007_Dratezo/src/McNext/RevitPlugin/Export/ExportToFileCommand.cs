@@ -31,7 +31,7 @@ public class ExportToFileCommand : ExportCommandBase, IExternalCommand, IExterna
         var application = commandData.Application.Application;
         RevitApplication? revitApplication = null;
         Settings.SettingModel settingModel;
-        string LiveFolder;
+        string liveFolder;
 
         // The export always reads points in meters, unlike the edit command, which takes the units
         // from the project settings.
@@ -46,7 +46,7 @@ public class ExportToFileCommand : ExportCommandBase, IExternalCommand, IExterna
             document = commandData.Application.ActiveUIDocument.Document;
             revitApplication = CommandBase.GetExternalApplication<RevitApplication>(commandData.Application);
             settingModel = new Settings.SettingModel(document, revitApplication);
-            LiveFolder = revitApplication.IniFile.LiveFolder;
+            liveFolder = revitApplication.IniFile.LiveFolder;
         }
         catch (Exception exception)
         {
@@ -74,11 +74,11 @@ public class ExportToFileCommand : ExportCommandBase, IExternalCommand, IExterna
         switch (revitApplication.Product)
         {
             case DratezoProduct.Tpc2013:
-                filepath = Path.Combine(LiveFolder, "tpcExport.txt");
+                filepath = Path.Combine(liveFolder, "tpcExport.txt");
                 break;
 
             case DratezoProduct.McNext2013:
-                filepath = Path.Combine(LiveFolder, "mcExport.txt");
+                filepath = Path.Combine(liveFolder, "mcExport.txt");
                 break;
         }
 

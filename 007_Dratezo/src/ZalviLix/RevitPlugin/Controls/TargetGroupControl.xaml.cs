@@ -139,11 +139,11 @@ public class TargetGroupModel : INotifyPropertyChanged, IDataErrorInfo
          // Collects per-property messages, e.g. "NewGroupName : Group already exists" followed by
          // a line break. Returns null when none apply.
          var errors = new StringBuilder();
-         var nn = this[nameof(NewGroupName)];
+         var newGroupNameError = this[nameof(NewGroupName)];
 
-         if (!string.IsNullOrWhiteSpace(nn))
+         if (!string.IsNullOrWhiteSpace(newGroupNameError))
          {
-            errors.AppendLine($"{nameof(NewGroupName)} : {nn}");
+            errors.AppendLine($"{nameof(NewGroupName)} : {newGroupNameError}");
          }
 
          return errors.Length == 0
