@@ -31,57 +31,55 @@ namespace Dratezo.McNext.RevitPlugin.AutoGeometry
         {
             // Declared outside the try so the handler below can name the supplier and product when
             // the application was already found. Otherwise it uses empty strings.
-            RevitApplication application = null;
+            RevitApplication revitApplication = null;
             var uiApplication = commandData.Application;
-            var app = uiApplication.Application;
+            var application = uiApplication.Application;
             UIDocument uiDocument;
             Document document;
             SettingModel settings;
             McIniFileBase iniFile;
             try
             {
-                application = GetExternalApplication<RevitApplication>(uiApplication);
+                revitApplication = GetExternalApplication<RevitApplication>(uiApplication);
                 uiDocument = uiApplication.ActiveUIDocument;
                 document = uiDocument.Document;
-                settings = new SettingModel(document, application);
-                iniFile = application.IniFile;
+                settings = new SettingModel(document, revitApplication);
+                iniFile = revitApplication.IniFile;
             }
             catch (Exception ex)
             {
-                var supplier = (application != null) ? application.Supplier : string.Empty;
-                var productName = (application != null) ? application.ProductName : string.Empty;
-                return ErrorHandler.HandleException(app, ex, Dratezo.Shared.Properties.Resources.ConfigFileError, string.Format(Dratezo.Shared.Properties.Resources.ConfigFileErrorMessage, supplier, productName));
+                var supplier = (revitApplication != null) ? revitApplication.Supplier : string.Empty;
+                var productName = (revitApplication != null) ? revitApplication.ProductName : string.Empty;
+                return ErrorHandler.HandleException(application, ex, Dratezo.Shared.Properties.Resources.ConfigFileError, string.Format(Dratezo.Shared.Properties.Resources.ConfigFileErrorMessage, supplier, productName));
             }
 
             try
             {
                 IEnumerable<Element> selectedElements;
-                using (var geopOptions = app.Create.NewGeometryOptions())
+                using (var geometryOptions = application.Create.NewGeometryOptions())
                 {
                     // Geometry is read as shown in the active view. The pick filter only accepts
                     // elements that have geometry there.
-                    geopOptions.ComputeReferences = true;
-                    geopOptions.View = uiDocument.ActiveView;
+                    geometryOptions.ComputeReferences = true;
+                    geometryOptions.View = uiDocument.ActiveView;
                     // An existing selection is used as it is. With nothing selected the user is
                     // asked to pick, and cancelling the pick ends in the
                     // OperationCanceledException handler below.
                     if (!uiDocument.Selection.GetElementIds().Any())
                     {
-                        selectedElements = uiDocument.Selection.PickObjects(ObjectType.Element, new DelegateFilter(x => x.get_Geometry(geopOptions) != null, null))
+                        selectedElements = uiDocument.Selection.PickObjects(ObjectType.Element, new DelegateFilter(x => x.get_Geometry(geometryOptions) != null, null))
                             .Select(x => document.GetElement(x));
                     }
                     else
                     {
                         selectedElements = uiDocument.Selection.GetElementIds()
-                            .Select(x => document.GetElement(x))
-                            .Cast<Element>()
-                            .Select(e => e);
+                            .Select(x => document.GetElement(x));
                     }
                 }
 
                 var model = new AutoGeometryViewModel(document,
                     settings,
-                    application,
+                    revitApplication,
                     selectedElements,
                     iniFile);
 
@@ -99,7 +97,7 @@ namespace Dratezo.McNext.RevitPlugin.AutoGeometry
                         try
                         {
                             t.Start();
-                            WritePointsToDocument(application, document, app, settings, (UnitKind)settings.UnitType, pointModel, iniFile);
+                            WritePointsToDocument(revitApplication, document, application, settings, (UnitKind)settings.UnitType, pointModel, iniFile);
                             t.Commit();
                         }
                         catch (Exception ex)
@@ -107,10 +105,10 @@ namespace Dratezo.McNext.RevitPlugin.AutoGeometry
                             // Rolling back leaves no partly written points. The error is reported
                             // here and does not change the Result that Execute returns.
                             t.RollBack();
-                            ErrorHandler.HandleException(app,
+                            ErrorHandler.HandleException(application,
                                 ex,
                                 Properties.Resources.AutoGeometryFailedErrorTitle,
-                                string.Format(Properties.Resources.AutoGeometryFailedErrorMessage, ex.Message, application.Supplier));
+                                string.Format(Properties.Resources.AutoGeometryFailedErrorMessage, ex.Message, revitApplication.Supplier));
                         }
                     }
                 };
@@ -125,10 +123,10 @@ namespace Dratezo.McNext.RevitPlugin.AutoGeometry
             }
             catch (Exception ex)
             {
-                return ErrorHandler.HandleException(app,
+                return ErrorHandler.HandleException(application,
                                                     ex,
                                                     Properties.Resources.AutoGeometryFailedErrorTitle,
-                                                    string.Format(Properties.Resources.AutoGeometryFailedErrorMessage, ex.Message, application.Supplier));
+                                                    string.Format(Properties.Resources.AutoGeometryFailedErrorMessage, ex.Message, revitApplication.Supplier));
             }
         }
 

@@ -17,7 +17,6 @@ namespace Dratezo.McNext.RevitPlugin.Autoplace
 	using Dratezo.Shared.MVVM;
 	using Dratezo.Shared.Points;
 	using Dratezo.Shared.Utilities;
-	using Shared.Utilities;
 
 	/// <summary>
 	/// Picks one family instance and runs the top-right placement on it. The placed points are
@@ -59,9 +58,7 @@ namespace Dratezo.McNext.RevitPlugin.Autoplace
 
 				// The configured symbol's category is kept out of the hiding in Isolate, so other
 				// instances of it stay visible.
-				var type = ((Element)settings.Symbol.GetFromDocument(document)).Category;
-
-				category = type;
+				category = settings.Symbol.GetFromDocument(document).Category;
 
 				iniFile = revitApplication.IniFile;
 
@@ -107,7 +104,7 @@ namespace Dratezo.McNext.RevitPlugin.Autoplace
 					// shift vertically. Example: level at 10 ft moves the origin up 10 ft.
 					if (instance.LevelId != null)
 					{
-						if (instance.Location is LocationPoint level && level.Point.Z == 0)
+						if (instance.Location is LocationPoint locationPoint && locationPoint.Point.Z == 0)
 						{
 							Level levelElement = instance.Document.GetElement(instance.LevelId) as Level;
 							it.Origin = it.Origin.Add(new XYZ(0, 0, levelElement.Elevation));
@@ -145,17 +142,17 @@ namespace Dratezo.McNext.RevitPlugin.Autoplace
 							{
 								foreach (var point in points)
 								{
-									var point2 = ((LocationPoint)(point.Instance.Location)).Point;
+									var pointLocation = ((LocationPoint)(point.Instance.Location)).Point;
 
 									// Takes the point back into the picked instance's local frame.
 									// Mapping it through each target's transform then carries over
 									// that instance's position and rotation.
-									var unrotated = it.Inverse.OfPoint(point2);
+									var unrotated = it.Inverse.OfPoint(pointLocation);
 									var destination = baseInstance.GetTotalTransform(); // From Local to Model
 
 									if (baseInstance.LevelId != null)
 									{
-										if (baseInstance.Location is LocationPoint level && level.Point.Z == 0)
+										if (baseInstance.Location is LocationPoint locationPoint && locationPoint.Point.Z == 0)
 										{
 											Level levelElement = baseInstance.Document.GetElement(baseInstance.LevelId) as Level;
 											destination.Origin = destination.Origin.Add(new XYZ(0, 0, levelElement.Elevation));

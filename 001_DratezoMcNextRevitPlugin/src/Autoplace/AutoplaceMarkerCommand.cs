@@ -75,7 +75,7 @@ namespace Dratezo.McNext.RevitPlugin.Autoplace
           // user picks, and cancelling the pick ends in the OperationCanceledException handler.
           // The query is deferred; it is enumerated here and again by the model.
           selectedElements = (uiDocument.Selection.GetElementIds().Any() == true) ?
-            uiDocument.Selection.GetElementIds().Select(x => document.GetElement(x)).Cast<Element>().Where(e => e is FamilyInstance) :
+            uiDocument.Selection.GetElementIds().Select(x => document.GetElement(x)).Where(e => e is FamilyInstance) :
             uiDocument.Selection.PickObjects(ObjectType.Element, new DelegateFilter(x => x is FamilyInstance, null)).Select(x => document.GetElement(x));
 
           foreach (var selectedElement in selectedElements)

@@ -75,7 +75,7 @@ namespace Dratezo.McNext.RevitPlugin.Grid
 				filteredElementCollector.WherePasses(new ElementClassFilter(typeof(Grid)));
 				// Sequential numbers start at the group's StartId and are used only when grid
 				// numbering is off.
-				int instance = pointGroup.StartId;
+				int nextNumber = pointGroup.StartId;
 	
 				// The collector is copied into a list so both loops below work from the same
 				// grids.
@@ -133,7 +133,7 @@ namespace Dratezo.McNext.RevitPlugin.Grid
 							}
 							else
 							{
-								point.Number = (instance++).ToString();
+								point.Number = (nextNumber++).ToString();
 							}							
 							// X and Y come from the intersection, and Z is replaced by the level
 							// elevation.

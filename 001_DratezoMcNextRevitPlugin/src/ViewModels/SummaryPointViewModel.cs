@@ -44,10 +44,10 @@ namespace Dratezo.McNext.RevitPlugin.ViewModels
         {
             get
             {
-                var j = 0;
-                if (Int32.TryParse(this.Model.Number, out j))
+                var number = 0;
+                if (Int32.TryParse(this.Model.Number, out number))
                 {
-                    return String.Format("{0}{1}", this.Model.Prefix, j + this.pointSettings.Model.ShiftNumber);
+                    return String.Format("{0}{1}", this.Model.Prefix, number + this.pointSettings.Model.ShiftNumber);
                 }
                 return String.Format(this.Model.Number);
             }
