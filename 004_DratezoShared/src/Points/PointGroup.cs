@@ -13,8 +13,8 @@ namespace Dratezo.Shared.Points
     public class PointGroup
     {
         /// <summary>
-        /// Keys are point numbers, so two instances with the same number in one type make
-        /// ToDictionary throw.
+        /// Keys are point numbers. Of two instances with the same number in one type, such as a
+        /// copied point, the first found is kept; an instance without a number is left out.
         /// </summary>
         private Dictionary<string, Point> points = new Dictionary<string, Point>();
 
@@ -91,9 +91,10 @@ namespace Dratezo.Shared.Points
                     })
                     .Select(a => new PointGroup(a.pg.Key, a.defaultGroup?.StartId ?? 1)
                     {
-                        points = a.pg.ToDictionary(y => y.Parameters.OfType<Parameter>()
-                            .Single(x => x.Definition.Name == "Number").AsString(),
-                            y => new Point(y, units, transformation))
+                        points = a.pg.GroupBy(y => y.Parameters.OfType<Parameter>()
+                            .Single(x => x.Definition.Name == "Number").AsString())
+                            .Where(y => y.Key != null)
+                            .ToDictionary(y => y.Key, y => new Point(y.First(), units, transformation))
                     }).ToList();
 
                 // Default groups with no instances are appended after the found groups, unchanged.
@@ -136,9 +137,10 @@ namespace Dratezo.Shared.Points
                     ? allFilterCollector.Cast<FamilyInstance>().GroupBy(element => element.Symbol.Name)
                         .Select(pg => new PointGroup(pg.Key, startId)
                         {
-                            points = pg.ToDictionary(y => y.Parameters.Cast<Parameter>()
-                                    .Single(x => x.Definition.Name == "Number").AsString(),
-                                y => new Point(y, units, transformation))
+                            points = pg.GroupBy(y => y.Parameters.Cast<Parameter>()
+                                    .Single(x => x.Definition.Name == "Number").AsString())
+                                .Where(y => y.Key != null)
+                                .ToDictionary(y => y.Key, y => new Point(y.First(), units, transformation))
                         }).Single()
                     : new PointGroup(name, startId);
             }

@@ -54,14 +54,16 @@ namespace Dratezo.Shared.Points
                 collector.WherePasses(new LogicalOrFilter(allSymbols.Select(symbol => new FamilyInstanceFilter(document, symbol.Id)).Cast<ElementFilter>().ToList()));
                 // Instances are grouped by type name; a type named in the predefined groups takes
                 // that group's start number, otherwise numbering starts at 1. Within a group the
-                // "Number" parameter is the key, so two instances with the same number, or an
-                // instance lacking exactly one "Number" parameter, makes the query throw.
+                // "Number" parameter is the key: of two instances with the same number the first
+                // is kept, one without a number is left out, and an instance lacking exactly one
+                // "Number" parameter makes the query throw.
                 var result = collector.Cast<FamilyInstance>().GroupBy(element => element.Symbol.Name).Select(pg => new { pg, dg = defaultGroups.SingleOrDefault(x => x.Name == pg.Key) }).Select(
                     e => new PointGroup(e.pg.Key, e.dg != null ? e.dg.StartId : 1)
                     {
-                        points = e.pg.ToDictionary(
-                            y => y.Parameters.Cast<Parameter>().Single(x => x.Definition.Name == "Number").AsString(),
-                            y => new Point(y, units, transformation)),
+                        points = e.pg.GroupBy(
+                            y => y.Parameters.Cast<Parameter>().Single(x => x.Definition.Name == "Number").AsString()).Where(y => y.Key != null).ToDictionary(
+                            y => y.Key,
+                            y => new Point(y.First(), units, transformation)),
                     }).ToList();
 
                 // add all predefined groups that haven't been located in the model
@@ -71,9 +73,8 @@ namespace Dratezo.Shared.Points
             }
             catch (Exception ex)
             {
-                // Any failure, including a duplicate number or a repeated predefined name in
-                // SingleOrDefault, surfaces as one InvalidOperationException with the original as
-                // inner exception.
+                // Any failure, including a repeated predefined name in SingleOrDefault, surfaces
+                // as one InvalidOperationException with the original as inner exception.
                 throw new InvalidOperationException(Properties.Resources.LocateExistingPointsErrorTitle, ex);
             }
         }
@@ -112,9 +113,10 @@ namespace Dratezo.Shared.Points
                     // start number is used regardless of any predefined group.
                     return new PointGroup(pg.Key, startId)
                     {
-                        points = pg.ToDictionary(
-                            y => y.Parameters.Cast<Parameter>().Single(x => x.Definition.Name == "Number").AsString(),
-                            y => new Point(y, units, transformation)),
+                        points = pg.GroupBy(
+                            y => y.Parameters.Cast<Parameter>().Single(x => x.Definition.Name == "Number").AsString()).Where(y => y.Key != null).ToDictionary(
+                            y => y.Key,
+                            y => new Point(y.First(), units, transformation)),
                     };
                 }).Single();
 
