@@ -230,7 +230,7 @@ namespace Dratezo.Shared
             }
             if (this == MetersCentimeters)
             {
-                return "cm";
+                return "m";
             }
             if (this == Meters)
             {

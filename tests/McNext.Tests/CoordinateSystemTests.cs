@@ -37,5 +37,14 @@ namespace McNext.Tests
             model.NewName = "Internal";
             Assert.False(model.AllowSubmit);
         }
+
+        [Fact]
+        public void A_meters_and_centimeters_document_shows_its_coordinates_in_meters()
+        {
+            var model = new DefineCoordinateSystemModel { ExistingNames = new string[0], DisplayUnitOfLength = UnitKind.MetersCentimeters };
+
+            Assert.Equal(1, UnitKind.GetScaleFactor(model.DisplayUnitOfLength, UnitKind.Meters));
+            Assert.Equal("m", model.DisplayUnitOfLengthString);
+        }
     }
 }

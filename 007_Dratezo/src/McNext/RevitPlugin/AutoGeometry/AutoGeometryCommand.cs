@@ -135,9 +135,9 @@ namespace Dratezo.McNext.RevitPlugin.AutoGeometry
                 // the imperial defaults are 12 in = 1 ft.
                 if (displayUnitType == UnitKind.Millimeters)
                     viewModel.GeometryOptions.Segmentation.MaxDistance = 500d;
-                else if (displayUnitType is UnitKind.Centimeters or UnitKind.MetersCentimeters)
+                else if (displayUnitType == UnitKind.Centimeters)
                     viewModel.GeometryOptions.Segmentation.MaxDistance = 50d;
-                else if (displayUnitType == UnitKind.Meters)
+                else if (displayUnitType is UnitKind.Meters or UnitKind.MetersCentimeters)
                     viewModel.GeometryOptions.Segmentation.MaxDistance = 0.5d;
                 else if (displayUnitType is UnitKind.Inches or UnitKind.FractionalInches or UnitKind.FeetFractionalInches)
                     viewModel.GeometryOptions.Segmentation.MaxDistance = 12d;
