@@ -54,12 +54,13 @@ namespace Dratezo.McNext.RevitPlugin.Deviations
 
         /// <summary>
         /// Exports every point group of the settings found in the document in the deviation layout
-        /// (the point line plus its rotation). Groups the export settings ignore are left out.
+        /// (the point line plus its rotation), in meters like the points export. Groups the export
+        /// settings ignore are left out.
         /// </summary>
         public Result GenerateDeviations(Document document, Application application, RevitApplication revitApplication, SettingModel settingModel, string liveFolder)
         {
             application.WriteJournalComment($"Generating deviations file in {liveFolder}", true);
-            IEnumerable<PointGroup> pointGroups = PointGroup.FromDocument(document, settingModel.UnitType, revitApplication, settingModel.Groups);
+            IEnumerable<PointGroup> pointGroups = PointGroup.FromDocument(document, UnitKind.Meters, revitApplication, settingModel.Groups);
             return ExportPointsToFile(document, pointGroups, DeviationsFileName(revitApplication.Product, liveFolder),
                 revitApplication, settingModel, true, RevitApplication.ApplicationId);
         }
