@@ -214,14 +214,13 @@ public partial class MepHangarPointsWizard : Window
         {
             point.X += shiftX;
             point.Y += shiftY;
-            if (model.PointModifiersModel.ShiftZType == ShiftZType.AddToValue)
+            if (model.PointModifiersModel.ShiftZType == ShiftZType.AddToValue || !model.PointModifiersModel.EnableShiftZ)
             {
                 point.Z += shiftZ;
             }
             else
             {
-                // In this mode Z is replaced by the shift value itself, so every point gets Z = 0
-                // when the Z shift is disabled.
+                // In this mode Z is replaced by the shift value itself.
                 point.Z = shiftZ;
             }
         }

@@ -163,9 +163,9 @@ namespace Dratezo.McNext.RevitPlugin.Mep.Wizard
                 previewPoint.X += scaledShiftX;
                 previewPoint.Y += scaledShiftY;
 
-                // In any mode other than Relative, Z is replaced by the shift value, which is zero
-                // when the Z shift is disabled.
-                if (model.PointModifiersModel.ShiftZType == ExtraZType.Relative)
+                // With the Z shift enabled, any mode other than Relative replaces Z by the shift
+                // value.
+                if (model.PointModifiersModel.ShiftZType == ExtraZType.Relative || !model.PointModifiersModel.EnableShiftZ)
                     previewPoint.Z += scaledShiftZ;
                 else
                     previewPoint.Z = scaledShiftZ;
